@@ -339,11 +339,10 @@ namespace PSE
 								srcPixmap.rowBytes = dwWidth * 3;												
 
 								srcPixmap.baseAddr[0] = pSrc;
-								// The (int) cast keeps only 32 bits of the pointer, so this
-								// addressing needs the buffers in the lower 2 GB of the address
-								// space.
-								srcPixmap.baseAddr[1] =  new IntPtr( (int) pSrc + 1);
-								srcPixmap.baseAddr[2] =  new IntPtr( (int) pSrc + 2);
+								// The (long) cast keeps the whole pointer, so the addressing
+								// holds wherever the buffers lie in a 64-bit address space.
+								srcPixmap.baseAddr[1] =  new IntPtr( (long) pSrc + 1);
+								srcPixmap.baseAddr[2] =  new IntPtr( (long) pSrc + 2);
 
 								
 						
@@ -356,8 +355,8 @@ namespace PSE
 								dstPixmap.rowBytes = dwWidth * 3;
 
 								dstPixmap.baseAddr[0] = pDst;
-								dstPixmap.baseAddr[1] =  new IntPtr( (int) pDst + 1);
-								dstPixmap.baseAddr[2] =  new IntPtr( (int) pDst + 2);
+								dstPixmap.baseAddr[1] =  new IntPtr( (long) pDst + 1);
+								dstPixmap.baseAddr[2] =  new IntPtr( (long) pDst + 2);
 
 								if(bBmp)
 								{
@@ -372,15 +371,15 @@ namespace PSE
 									for (i = 0; i < dwHeight; i++)
 									{
 										// reverse order : see bmp file format ( help )
-										srcPixmap.baseAddr[0] =  new IntPtr((int) pSrc + (i*w) + 2);
+										srcPixmap.baseAddr[0] =  new IntPtr((long) pSrc + (i*w) + 2);
 										// Pixel bytes are B, G, R in memory, so the component
 										// addresses are reversed to hand the engine R, G, B.
-										srcPixmap.baseAddr[1] =  new IntPtr((int) pSrc + (i*w) + 1);
-										srcPixmap.baseAddr[2] =  new IntPtr((int) pSrc + (i*w) + 0);
+										srcPixmap.baseAddr[1] =  new IntPtr((long) pSrc + (i*w) + 1);
+										srcPixmap.baseAddr[2] =  new IntPtr((long) pSrc + (i*w) + 0);
 
-										dstPixmap.baseAddr[0] =  new IntPtr((int) pDst + (i*w) + 2);
-										dstPixmap.baseAddr[1] =  new IntPtr((int) pDst + (i*w) + 1);
-										dstPixmap.baseAddr[2] =  new IntPtr((int) pDst + (i*w) + 0);
+										dstPixmap.baseAddr[0] =  new IntPtr((long) pDst + (i*w) + 2);
+										dstPixmap.baseAddr[1] =  new IntPtr((long) pDst + (i*w) + 1);
+										dstPixmap.baseAddr[2] =  new IntPtr((long) pDst + (i*w) + 0);
 
 										fError = UCS.UCSMatchPixmap(uUCSHandle, ref srcPixmap, ref dstPixmap, IntPtr.Zero, 0);
 										if (fError != UCS.UCS_OK)break;
@@ -449,10 +448,10 @@ namespace PSE
 			srcPixmap.rowBytes = dwWidth * 3;												
 
 			srcPixmap.baseAddr[0] = pSrc;
-			// Casting to int truncates the pointer, so these addresses are only right while the
-			// buffer lies below 2 GB, as in a 32-bit process.
-			srcPixmap.baseAddr[1] =  new IntPtr( (int) pSrc + 1);
-			srcPixmap.baseAddr[2] =  new IntPtr( (int) pSrc + 2);
+			// Casting to long keeps all 64 bits of the pointer, so these addresses are right
+			// wherever the buffer lies.
+			srcPixmap.baseAddr[1] =  new IntPtr( (long) pSrc + 1);
+			srcPixmap.baseAddr[2] =  new IntPtr( (long) pSrc + 2);
 
 								
 						
@@ -465,8 +464,8 @@ namespace PSE
 			dstPixmap.rowBytes = dwWidth * 3;
 
 			dstPixmap.baseAddr[0] = pDst;
-			dstPixmap.baseAddr[1] =  new IntPtr( (int) pDst + 1);
-			dstPixmap.baseAddr[2] =  new IntPtr( (int) pDst + 2);
+			dstPixmap.baseAddr[1] =  new IntPtr( (long) pDst + 1);
+			dstPixmap.baseAddr[2] =  new IntPtr( (long) pDst + 2);
 
 			if(bBmp)
 			{
@@ -482,15 +481,15 @@ namespace PSE
 				for (i = 0; i < dwHeight; i++)
 				{
 					// reverse order : see bmp file format ( help )
-					srcPixmap.baseAddr[0] =  new IntPtr((int) pSrc + (i*w) + 2);
+					srcPixmap.baseAddr[0] =  new IntPtr((long) pSrc + (i*w) + 2);
 					// Format24bppRgb stores each pixel as B, G, R, so component 0 is taken from
 					// offset 2 and component 2 from offset 0.
-					srcPixmap.baseAddr[1] =  new IntPtr((int) pSrc + (i*w) + 1);
-					srcPixmap.baseAddr[2] =  new IntPtr((int) pSrc + (i*w) + 0);
+					srcPixmap.baseAddr[1] =  new IntPtr((long) pSrc + (i*w) + 1);
+					srcPixmap.baseAddr[2] =  new IntPtr((long) pSrc + (i*w) + 0);
 
-					dstPixmap.baseAddr[0] =  new IntPtr((int) pDst + (i*w) + 2);
-					dstPixmap.baseAddr[1] =  new IntPtr((int) pDst + (i*w) + 1);
-					dstPixmap.baseAddr[2] =  new IntPtr((int) pDst + (i*w) + 0);
+					dstPixmap.baseAddr[0] =  new IntPtr((long) pDst + (i*w) + 2);
+					dstPixmap.baseAddr[1] =  new IntPtr((long) pDst + (i*w) + 1);
+					dstPixmap.baseAddr[2] =  new IntPtr((long) pDst + (i*w) + 0);
 
 					// Uses the transform created by ICCProfileOpen; if that method has not run or
 					// failed, hXform is still 0.

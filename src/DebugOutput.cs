@@ -121,11 +121,11 @@ namespace PSE
                 // かけているはず
                 string fileName = System.Windows.Forms.Application.ExecutablePath;
 
-                // Cuts the executable path at its last backslash, so the file is written next to
-                // the program.
-                int pathLength = fileName.LastIndexOf('\\');
+                // Cuts the executable path at its last directory separator, so the file is written
+                // next to the program.
+                int pathLength = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 fileName = fileName.Substring(0, pathLength);
-                fileName += "\\";
+                fileName += System.IO.Path.DirectorySeparatorChar;
 
                 switch (process)
                 {
@@ -206,9 +206,9 @@ namespace PSE
                 // かけているはず
                 string fileName = System.Windows.Forms.Application.ExecutablePath;
 
-                int pathLength = fileName.LastIndexOf('\\');
+                int pathLength = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 fileName = fileName.Substring(0, pathLength);
-                fileName += "\\";
+                fileName += System.IO.Path.DirectorySeparatorChar;
 
                 switch (process)
                 {

@@ -1,3 +1,5 @@
+using EDSDKLib;
+
 namespace PSE
 {
     public class GenzoParam
@@ -102,6 +104,47 @@ namespace PSE
             // Overrides the enum default, so an enlargement job always reads the full-resolution
             // raw view unless a caller changes ImageSource after construction.
             ImageSource = EDSDK.EdsImageSource.RawFullView;
+        }
+    }
+
+
+
+    /// <summary>
+    /// 表示領域の現像（src を dest の大きさで、表示位置 Point と倍率付き）
+    /// </summary>
+    class ImageGenzoParam : GenzoParam
+    {
+        double magnification;
+        System.Drawing.Point point;
+
+        public double Magnification
+        {
+            get { return magnification; }
+            set { magnification = value; }
+        }
+        public System.Drawing.Point Point
+        {
+            get { return point; }
+            set { point = value; }
+        }
+
+
+        public ImageGenzoParam(EdsImage img, System.Drawing.Rectangle src, System.Drawing.Size dest, uint orientation)
+            : base(img, src, dest, orientation)
+        {
+        }
+    }
+
+
+
+    /// <summary>
+    /// ナビゲータ用のサムネイルの現像
+    /// </summary>
+    class ThumbnailGenzoParam : GenzoParam
+    {
+        public ThumbnailGenzoParam(EdsImage img, System.Drawing.Rectangle src, System.Drawing.Size dest, uint orientation)
+            : base(img, src, dest, orientation)
+        {
         }
     }
 }

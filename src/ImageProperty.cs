@@ -1,7 +1,10 @@
 using System;
+using EDSDKLib;
 
 namespace PSE
 {
+	using PSE.Properties;
+
    	public class ImageProperty
 	{
 		private ImageDataModel imageDataModel = ImageDataModel.Instanse;

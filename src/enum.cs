@@ -43,4 +43,19 @@ namespace PSE
         LAB_GAMMA,              // UCSパネル用、UCS各3×6×256要素のガンマテーブル
     }
 
+    /// <summary>
+    /// ピクチャースタイルの種類
+    /// </summary>
+    public enum PICTURE_STYLE : uint
+    {
+        USER1 = 0x21,
+        USER2 = 0x22,
+        USER3 = 0x23,
+        User_Def1 = 0x41,
+        User_Def2 = 0x42,
+        User_Def3 = 0x43,
+        BASE = 0x81,            // スタンダード
+        MONOCHROME = 0x86,
+        AUTO = 0x87,
+    }
 }
