@@ -66,9 +66,9 @@ namespace PSE
 				bool fnoEditPanel = panel == panelBefore;
 				panel.BackColor = Color.FromArgb(64, 64, 64);
 				panel.MouseDown += (s, e) => viewController.MouseDown(e.Location, e.Button);
-				panel.MouseMove += (s, e) => viewController.MouseMove(e.Location, e.Button, fnoEditPanel);
+				panel.MouseMove += (s, e) => WithHalfImage(() => viewController.MouseMove(e.Location, e.Button, fnoEditPanel));
 				panel.MouseUp += (s, e) => viewController.MouseUp(e.Location);
-				panel.MouseClick += (s, e) => viewController.MouseClick(e.Location, fnoEditPanel, e.Button);
+				panel.MouseClick += (s, e) => WithHalfImage(() => viewController.MouseClick(e.Location, fnoEditPanel, e.Button));
 				panel.MouseDoubleClick += (s, e) => viewController.MouseDoubleClick(e.Location, e.Button);
 				panel.MouseLeave += (s, e) => viewController.MouseLeave();
 			}
@@ -85,8 +85,8 @@ namespace PSE
 			viewController.FOnePanel = fOnePanel;
 			viewController.WindowState = WindowState;
 			viewController.TerminateGenzo += new ViewController.GenzoEventHandler(TerminateGenzo);
-			viewController.UpdatePanel1 += (s, e) => SetPanelImage(ref imagePanel1, ref drawXY1, viewController.GetImagePanel1(), panelBefore);
-			viewController.UpdatePanel2 += (s, e) => SetPanelImage(ref imagePanel2, ref drawXY2, viewController.GetImagePanel2(), panelAfter);
+			viewController.UpdatePanel1 += (s, e) => WithHalfImage(() => SetPanelImage(ref imagePanel1, ref drawXY1, viewController.GetImagePanel1(), panelBefore));
+			viewController.UpdatePanel2 += (s, e) => WithHalfImage(() => SetPanelImage(ref imagePanel2, ref drawXY2, viewController.GetImagePanel2(), panelAfter));
 			viewController.UpdateCursor += new EventHandler(UpdateCursor);
 			viewController.InitiateForm += new EventHandler(InitiateForm);
 			viewController.CheckScrollBar += new EventHandler(CheckScrollBar);
@@ -110,7 +110,7 @@ namespace PSE
 			AddItem(file, "&Open image...", (s, e) => OpenImage(), false);
 			AddItem(file, "Open style file...", (s, e) => viewController.InputPF2FileMenu(), true);
 			AddItem(file, "&Save style file...", (s, e) => viewController.ReadPF2FileMenu(), true);
-			AddItem(file, "Restore last session", (s, e) => viewController.RoleBackApplicationSetting(), false);
+			AddItem(file, "Restore last session", (s, e) => WithHalfImage(() => viewController.RoleBackApplicationSetting()), false);
 			file.DropDownItems.Add(new ToolStripSeparator());
 			AddItem(file, "Settings...", (s, e) => viewController.ChangeColorSpaceFromView(), false);
 			file.DropDownItems.Add(new ToolStripSeparator());
@@ -126,8 +126,8 @@ namespace PSE
 			item50 = AddItem(view, "50 %", (s, e) => viewController.Click50Button(), true);
 			item200 = AddItem(view, "200 %", (s, e) => viewController.Click200Button(), true);
 			view.DropDownItems.Add(new ToolStripSeparator());
-			AddItem(view, "Rotate left", (s, e) => viewController.PushLeftButton(), true);
-			AddItem(view, "Rotate right", (s, e) => viewController.PushRightButton(), true);
+			AddItem(view, "Rotate left", (s, e) => WithHalfImage(viewController.PushLeftButton), true);
+			AddItem(view, "Rotate right", (s, e) => WithHalfImage(viewController.PushRightButton), true);
 			view.DropDownItems.Add(new ToolStripSeparator());
 			twoPanelItem = AddItem(view, "Before and after", (s, e) => ChangeOnePanel(!fOnePanel), true);
 			twoPanelItem.Checked = true;
@@ -162,7 +162,7 @@ namespace PSE
 				dialog.InitialDirectory = Properties.Settings.Default.RAWFileInitialPath;
 				if (dialog.ShowDialog() == DialogResult.OK)
 				{
-					viewController.DragCR2File(dialog.FileName);
+					WithHalfImage(() => viewController.DragCR2File(dialog.FileName));
 				}
 			}
 		}
@@ -178,7 +178,7 @@ namespace PSE
 			string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
 			if (files != null && files.Length > 0)
 			{
-				viewController.DragCR2File(files[0]);
+				WithHalfImage(() => viewController.DragCR2File(files[0]));
 			}
 			base.OnDragDrop(e);
 		}
@@ -353,6 +353,7 @@ namespace PSE
 			{
 				item.Enabled = true;
 			}
+			UpdateMagMenuChecked(sender, e);
 		}
 
 		private void UpdateMagMenuChecked(object sender, EventArgs e)
@@ -390,11 +391,22 @@ namespace PSE
 		}
 
 		/// <summary>
+		/// 現像スレッドが差し替える半分の大きさの画像を読む、回す、捨てる処理はロックの中で行う
+		/// </summary>
+		private void WithHalfImage(Action action)
+		{
+			lock (ModelController.GenzoLock)
+			{
+				action();
+			}
+		}
+
+		/// <summary>
 		/// 現像スレッドからの通知: UI スレッドで ViewController に渡す
 		/// </summary>
 		private void TerminateGenzo(object sender, GenzoEvent e)
 		{
-			BeginInvoke(new MethodInvoker(() => viewController.NotifyTerminateGenzo(e)));
+			BeginInvoke(new MethodInvoker(() => WithHalfImage(() => viewController.NotifyTerminateGenzo(e))));
 		}
 
 		/// <summary>

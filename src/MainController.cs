@@ -376,7 +376,7 @@ namespace PSE
 			// in range. Outside it, or with no partial bitmap, opaque black is returned.
 			if(0 <= p.X && p.X <= imageDocument.ImageSize.Width
 				&& 0 <= p.Y && p.Y <= imageDocument.ImageSize.Height
-				&& imageDocument.DppGenzoPartialImage.Bmp != null)
+				&& imageDocument.GetHalfPartialImage() != null)
 			{
 				Bitmap halfImage = ImageDocument.GetHalfPartialImage();
 				if(0 <= p.X/2 && p.X/2 < halfImage.Width &&
@@ -396,7 +396,7 @@ namespace PSE
 			// This works the same as the partial version, but reads the full developed image.
 			if(0 <= p.X && p.X <= imageDocument.ImageSize.Width
 				&& 0 <= p.Y && p.Y <= imageDocument.ImageSize.Height
-				&& imageDocument.DppGenzoImage.Bmp != null)
+				&& imageDocument.GetHalfImage() != null)
 			{
 				Bitmap halfImage = ImageDocument.GetHalfImage();
 				if(0 <= p.X/2 && p.X/2 < halfImage.Width &&

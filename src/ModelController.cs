@@ -10,6 +10,11 @@ namespace PSE
 	/// </summary>
 	public class ModelController
 	{
+		/// <summary>
+		/// 現像スレッドは半分の大きさの画像をこのロックの中で差し替える. UI スレッドはそれらの画像を使う間このロックを持つ
+		/// </summary>
+		public static readonly object GenzoLock = new object();
+
 		private MainController mainController;
 		private ImageDataModel imageDataModel = ImageDataModel.Instanse;
 		private MLibComunicator mLibComunicator = MLibComunicator.Instanse;
@@ -136,7 +141,10 @@ namespace PSE
 					DPPGENZO.Genzo(param.edsImage, param.Orientation, param.SrcRect, param.DestSize, param.Genzo_parameter_a, out bmp);
 					param.PartialBmp = bmp;
 				}
-				mainController.NotifyTerminateGenzo(param);
+				lock (GenzoLock)
+				{
+					mainController.NotifyTerminateGenzo(param);
+				}
 			}
 		}
 	}

@@ -149,8 +149,9 @@ namespace PSE
 		{
 			if (thumbnail != null)
 			{
-				e.Graphics.DrawImageUnscaled(thumbnail, 0, 0);
+				// 回転した直後は前のサムネイルを回したものなので、大きさを合わせて描く
 				Size size = GetNavigatorSize();
+				e.Graphics.DrawImage(thumbnail, new Rectangle(new Point(0, 0), size));
 				// 全体が表示されている時は枠を描かない
 				if (viewRect.Width < size.Width - 1 || viewRect.Height < size.Height - 1)
 				{

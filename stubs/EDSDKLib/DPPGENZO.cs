@@ -54,7 +54,9 @@ namespace EDSDKLib
 			{
 				return E_FILE_FORMAT;
 			}
-			Bitmap result;
+			// drawn into a 32 bpp ARGB bitmap first: a 24 bpp bitmap that has been a drawing target
+			// cannot be turned later (RotateFlip) under libgdiplus
+			Bitmap scaled;
 			double[] gains;
 			lock (image.Sync)
 			{
@@ -71,20 +73,17 @@ namespace EDSDKLib
 				int y0 = (int)Math.Round((clip.Top - srcRect.Top) * sy);
 				int x1 = (int)Math.Round((clip.Right - srcRect.Left) * sx);
 				int y1 = (int)Math.Round((clip.Bottom - srcRect.Top) * sy);
-				result = new Bitmap(destSize.Width, destSize.Height, PixelFormat.Format24bppRgb);
-				using (Graphics g = Graphics.FromImage(result))
+				scaled = new Bitmap(destSize.Width, destSize.Height, PixelFormat.Format32bppArgb);
+				using (Graphics g = Graphics.FromImage(scaled))
 				{
 					g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 					g.PixelOffsetMode = PixelOffsetMode.HighQuality;
 					g.DrawImage(src, new Rectangle(x0, y0, x1 - x0, y1 - y0), clip.X, clip.Y, clip.Width, clip.Height, GraphicsUnit.Pixel);
 				}
-				gains = param == null ? new double[] { 1, 1, 1 } : WhiteBalanceGains(image, param);
+				gains = WhiteBalanceGains(image, param);
 			}
-			if (param != null)
-			{
-				Develop(result, gains, param);
-			}
-			bmp = result;
+			bmp = Develop(scaled, gains, param);
+			scaled.Dispose();
 			return S_OK;
 		}
 
@@ -129,7 +128,7 @@ namespace EDSDKLib
 		static double[] TempGains(double t)
 		{
 			double[] w = BlackBody(AsShotTemp);
-			double[] v = BlackBody(Math.Max(t, 1000));
+			double[] v = BlackBody(t);
 			double g = w[1] / v[1];
 			return new double[] { w[0] / v[0] / g, 1, w[2] / v[2] / g };
 		}
@@ -202,8 +201,8 @@ namespace EDSDKLib
 			return new double[] { sum[0] / n, sum[1] / n, sum[2] / n };
 		}
 
-		// white balance and exposure in linear light, then the colour table, per pixel of bmp
-		static unsafe void Develop(Bitmap bmp, double[] gains, Parameter param)
+		// white balance and exposure in linear light, then the colour table, per pixel of src into a new 24 bpp bitmap
+		static unsafe Bitmap Develop(Bitmap src, double[] gains, Parameter param)
 		{
 			double ev = Math.Pow(2, param.DigitalExposure);
 			byte[][] curve = new byte[3][];
@@ -232,16 +231,19 @@ namespace EDSDKLib
 			}
 			int n3 = n * n * n, nn = n * n;
 
-			Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
-			BitmapData d = bmp.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+			Rectangle rect = new Rectangle(0, 0, src.Width, src.Height);
+			Bitmap bmp = new Bitmap(rect.Width, rect.Height, PixelFormat.Format24bppRgb);
+			BitmapData s = src.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+			BitmapData d = bmp.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 			try
 			{
 				for (int y = 0; y < rect.Height; y++)
 				{
+					byte* q = (byte*)s.Scan0 + (long)y * s.Stride;
 					byte* p = (byte*)d.Scan0 + (long)y * d.Stride;
-					for (int x = 0; x < rect.Width; x++, p += 3)
+					for (int x = 0; x < rect.Width; x++, p += 3, q += 3)
 					{
-						byte r = cr[p[2]], g = cg[p[1]], b = cb[p[0]];
+						byte r = cr[q[2]], g = cg[q[1]], b = cb[q[0]];
 						if (table != null)
 						{
 							float fr = frac[r], fg = frac[g], fb = frac[b];
@@ -269,8 +271,10 @@ namespace EDSDKLib
 			}
 			finally
 			{
+				src.UnlockBits(s);
 				bmp.UnlockBits(d);
 			}
+			return bmp;
 		}
 	}
 }

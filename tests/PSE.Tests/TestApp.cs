@@ -15,6 +15,23 @@ namespace PSE.Tests
 	/// </summary>
 	static class TestApp
 	{
+		/// <summary>
+		/// ColorManagement finds its profiles next to the entry assembly, which the test host leaves
+		/// unset: running this exe's empty entry point once makes it the entry assembly, beside the
+		/// copied profiles.
+		/// </summary>
+		public static void SetEntryAssembly()
+		{
+			if (Assembly.GetEntryAssembly() == null)
+			{
+				AppDomain.CurrentDomain.ExecuteAssembly(typeof(TestApp).Assembly.Location);
+			}
+		}
+
+		static void Main()
+		{
+		}
+
 		public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pse-tests-" + Guid.NewGuid().ToString("N"))).FullName;
 
 		/// <summary>
@@ -22,6 +39,7 @@ namespace PSE.Tests
 		/// </summary>
 		public static Form1 Start()
 		{
+			SetEntryAssembly();
 			MLibComunicator.Instanse.FThreadLoop = true;
 			PartialDataModel.Instanse.DeleteAllData();
 			ImageDataModel model = ImageDataModel.Instanse;
