@@ -145,7 +145,7 @@ namespace PSE.Properties
 			set { this["NavigatorLocation"] = value; }
 		}
 
-		[UserScopedSetting, DefaultSettingValue("1060, 20")]
+		[UserScopedSetting, DefaultSettingValue("1020, 20")]
 		public Point WBFormLocation
 		{
 			get { return (Point)this["WBFormLocation"]; }
