@@ -59,6 +59,19 @@ namespace PSE
 			this.ForeColor = System.Drawing.Color.Transparent;
 		}
 
+		/// <summary>
+		/// A button for the program's forms: no picture (none is drawn for it), its text in the
+		/// control text colour.
+		/// </summary>
+		internal static BitmapButton Create(string text, Rectangle bounds)
+		{
+			BitmapButton button = new BitmapButton();
+			button.Text = text;
+			button.Bounds = bounds;
+			button.ForeColor = SystemColors.ControlText;
+			return button;
+		}
+
 		/// <summary> 
 		/// 使用されているリソースに後処理を実行します。
 		/// </summary>

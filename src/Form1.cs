@@ -207,11 +207,12 @@ namespace PSE
 
 		protected override void OnResize(EventArgs e)
 		{
-			base.OnResize(e);
+			// 画像領域の大きさが変わる前に状態を渡す（最小化の時の大きさは使わない）
 			if (viewController != null)
 			{
 				viewController.WindowState = WindowState;
 			}
+			base.OnResize(e);
 		}
 
 		protected override void OnResizeEnd(EventArgs e)

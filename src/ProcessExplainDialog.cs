@@ -23,10 +23,7 @@ namespace PSE
 				+ "5. Save the edits as a style file (File > Save style file).";
 			dontShowCheck.Text = "Don't show this again";
 			dontShowCheck.Bounds = new Rectangle(12, 150, 250, 22);
-			BitmapButton closeButton = new BitmapButton();
-			closeButton.Text = "Close";
-			closeButton.ForeColor = SystemColors.ControlText;
-			closeButton.Bounds = new Rectangle(348, 148, 80, 28);
+			BitmapButton closeButton = BitmapButton.Create("Close", new Rectangle(348, 148, 80, 28));
 			closeButton.Click += (s, e) => Close();
 
 			this.Text = "How to edit a picture style";

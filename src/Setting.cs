@@ -19,9 +19,9 @@ namespace PSE
 		private RadioButton monitorSRGBButton = new RadioButton();
 		private RadioButton monitorFileButton = new RadioButton();
 		private TextBox profileNameBox = new TextBox();
-		private BitmapButton browseButton = new BitmapButton();
-		private BitmapButton okButton = new BitmapButton();
-		private BitmapButton cancelButton = new BitmapButton();
+		private BitmapButton browseButton = BitmapButton.Create("Browse...", new Rectangle(270, 66, 80, 26));
+		private BitmapButton okButton = BitmapButton.Create("OK", new Rectangle(200, 200, 80, 28));
+		private BitmapButton cancelButton = BitmapButton.Create("Cancel", new Rectangle(290, 200, 80, 28));
 
 		public bool FColorSpace_SRGB { get; set; }
 		public bool FMonitorProfileisS { get; set; }
@@ -52,21 +52,11 @@ namespace PSE
 			monitorFileButton.Text = "Profile file";
 			monitorFileButton.Bounds = new Rectangle(15, 42, 150, 22);
 			profileNameBox.Bounds = new Rectangle(15, 68, 250, 22);
-			browseButton.Text = "Browse...";
-			browseButton.Bounds = new Rectangle(270, 66, 80, 26);
 			browseButton.Click += new EventHandler(ClickBrowse);
 			monitorGroup.Controls.AddRange(new Control[] { monitorSRGBButton, monitorFileButton, profileNameBox, browseButton });
 
-			okButton.Text = "OK";
-			okButton.Bounds = new Rectangle(200, 200, 80, 28);
 			okButton.Click += new EventHandler(ClickOK);
-			cancelButton.Text = "Cancel";
-			cancelButton.Bounds = new Rectangle(290, 200, 80, 28);
 			cancelButton.DialogResult = DialogResult.Cancel;
-			foreach (BitmapButton button in new BitmapButton[] { browseButton, okButton, cancelButton })
-			{
-				button.ForeColor = SystemColors.ControlText;
-			}
 
 			this.Text = "Settings";
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;

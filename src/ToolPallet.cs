@@ -64,9 +64,9 @@ namespace PSE
 		{
 			this.SuspendLayout();
 			int y = 8;
-			BitmapButton openButton = MakeButton("Open style file...", new Rectangle(8, y, 150, 26));
+			BitmapButton openButton = BitmapButton.Create("Open style file...", new Rectangle(8, y, 150, 26));
 			openButton.Click += (s, e) => OpenPSFile();
-			BitmapButton saveButton = MakeButton("Save style file...", new Rectangle(164, y, 150, 26));
+			BitmapButton saveButton = BitmapButton.Create("Save style file...", new Rectangle(164, y, 150, 26));
 			saveButton.Click += (s, e) => SavePSFile(false);
 			Controls.AddRange(new Control[] { openButton, saveButton });
 
@@ -84,7 +84,7 @@ namespace PSE
 			AddStyleUpDown("Fineness", finenessUpDown, 1, 5, 8, y, ChangeStyleDetail);
 			AddStyleUpDown("Threshold", thresholdUpDown, 1, 5, 164, y, ChangeStyleDetail);
 			y += 26;
-			BitmapButton resetButton = MakeButton("Reset picture style", new Rectangle(8, y, 150, 26));
+			BitmapButton resetButton = BitmapButton.Create("Reset picture style", new Rectangle(8, y, 150, 26));
 			resetButton.Click += new EventHandler(ClickResetPictureStyle);
 			Controls.Add(resetButton);
 
@@ -106,7 +106,7 @@ namespace PSE
 			pickButton.ForeColor = SystemColors.ControlText;
 			pickButton.Bounds = new Rectangle(8, y, 100, 26);
 			pickButton.Click += (s, e) => imageDataModel.FColorPick = pickButton.Checked;
-			BitmapButton deleteButton = MakeButton("Delete", new Rectangle(114, y, 70, 26));
+			BitmapButton deleteButton = BitmapButton.Create("Delete", new Rectangle(114, y, 70, 26));
 			deleteButton.Click += new EventHandler(ClickDelete);
 			reviseMoveLCheck.Text = "Keep luminance";
 			reviseMoveLCheck.Bounds = new Rectangle(190, y + 2, 124, 22);
@@ -162,15 +162,6 @@ namespace PSE
 			this.StartPosition = FormStartPosition.Manual;
 			this.ClientSize = new Size(322, y + kWheelSize + 8);
 			this.ResumeLayout(false);
-		}
-
-		private BitmapButton MakeButton(string text, Rectangle bounds)
-		{
-			BitmapButton button = new BitmapButton();
-			button.Text = text;
-			button.Bounds = bounds;
-			button.ForeColor = SystemColors.ControlText;
-			return button;
 		}
 
 		private void AddLabel(string text, int x, int y, int width)
@@ -367,16 +358,9 @@ namespace PSE
 					}
 				};
 				modeCombo.SelectedIndex = imageDataModel.ColorSpaceIndex;
-				BitmapButton okButton = MakeButton("OK", new Rectangle(196, 44, 80, 26));
-				okButton.DialogResult = DialogResult.OK;
-				dialog.Text = "Set value of adjustment colour";
-				dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
-				dialog.StartPosition = FormStartPosition.CenterParent;
-				dialog.ClientSize = new Size(290, 80);
-				dialog.AcceptButton = okButton;
+				SetUpDialog(dialog, "Set value of adjustment colour", new Size(290, 80), new Rectangle(196, 44, 80, 26));
 				dialog.Controls.Add(modeCombo);
 				dialog.Controls.AddRange(upDown);
-				dialog.Controls.Add(okButton);
 				if (dialog.ShowDialog(this) == DialogResult.OK)
 				{
 					AddAdjustmentColor(modeCombo.SelectedIndex, (int)upDown[0].Value, (int)upDown[1].Value, (int)upDown[2].Value);
@@ -728,6 +712,21 @@ namespace PSE
 			return true;
 		}
 
+		/// <summary>
+		/// パレットから開く小さなダイアログ: 固定の枠、中央、OK ボタン
+		/// </summary>
+		private void SetUpDialog(Form dialog, string text, Size clientSize, Rectangle okBounds)
+		{
+			BitmapButton okButton = BitmapButton.Create("OK", okBounds);
+			okButton.DialogResult = DialogResult.OK;
+			dialog.Text = text;
+			dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+			dialog.StartPosition = FormStartPosition.CenterParent;
+			dialog.ClientSize = clientSize;
+			dialog.AcceptButton = okButton;
+			dialog.Controls.Add(okButton);
+		}
+
 		private bool AskCaptionAndCopyRight(ref string caption, ref string copyright)
 		{
 			using (Form dialog = new Form())
@@ -746,17 +745,11 @@ namespace PSE
 				copyrightBox.Bounds = new Rectangle(90, 40, 220, 22);
 				copyrightBox.MaxLength = 31;
 				copyrightBox.Text = copyright;
-				BitmapButton okButton = MakeButton("OK", new Rectangle(140, 74, 80, 26));
-				okButton.DialogResult = DialogResult.OK;
-				BitmapButton cancelButton = MakeButton("Cancel", new Rectangle(230, 74, 80, 26));
+				BitmapButton cancelButton = BitmapButton.Create("Cancel", new Rectangle(230, 74, 80, 26));
 				cancelButton.DialogResult = DialogResult.Cancel;
-				dialog.Text = "Save style file";
-				dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
-				dialog.StartPosition = FormStartPosition.CenterParent;
-				dialog.ClientSize = new Size(320, 110);
-				dialog.AcceptButton = okButton;
+				SetUpDialog(dialog, "Save style file", new Size(320, 110), new Rectangle(140, 74, 80, 26));
 				dialog.CancelButton = cancelButton;
-				dialog.Controls.AddRange(new Control[] { captionLabel, captionBox, copyrightLabel, copyrightBox, okButton, cancelButton });
+				dialog.Controls.AddRange(new Control[] { captionLabel, captionBox, copyrightLabel, copyrightBox, cancelButton });
 				if (dialog.ShowDialog(this) != DialogResult.OK)
 				{
 					return false;

@@ -57,10 +57,11 @@ namespace PSE
 			colorTempUpDown.ValueChanged += new EventHandler(ChangeValue);
 
 			clickWBButton.Text = "Click white balance";
+			clickWBButton.ForeColor = SystemColors.ControlText;
 			clickWBButton.Bounds = new Rectangle(10, 70, 190, 28);
 			clickWBButton.Click += new EventHandler(ClickClickWB);
 
-			BitmapButton resetWBButton = MakeButton("Reset white balance", new Rectangle(205, 70, 150, 28));
+			BitmapButton resetWBButton = BitmapButton.Create("Reset white balance", new Rectangle(205, 70, 150, 28));
 			resetWBButton.Click += new EventHandler(ClickResetWB);
 
 			Label exposureLabel = new Label();
@@ -73,11 +74,10 @@ namespace PSE
 			exposureUpDown.Bounds = new Rectangle(120, 110, 80, 22);
 			exposureUpDown.ValueChanged += new EventHandler(ChangeValue);
 
-			BitmapButton resetExposureButton = MakeButton("Reset exposure", new Rectangle(205, 106, 150, 28));
+			BitmapButton resetExposureButton = BitmapButton.Create("Reset exposure", new Rectangle(205, 106, 150, 28));
 			resetExposureButton.Click += new EventHandler(ClickResetExposure);
-			BitmapButton closeButton = MakeButton("Close", new Rectangle(275, 145, 80, 28));
+			BitmapButton closeButton = BitmapButton.Create("Close", new Rectangle(275, 145, 80, 28));
 			closeButton.Click += (s, e) => Close();
-			clickWBButton.ForeColor = SystemColors.ControlText;
 
 			this.Text = "White balance and digital exposure";
 			this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
@@ -87,15 +87,6 @@ namespace PSE
 			this.Controls.AddRange(new Control[] { wbLabel, whiteBalanceCombo, tempLabel, colorTempUpDown, clickWBButton,
 				resetWBButton, exposureLabel, exposureUpDown, resetExposureButton, closeButton });
 			this.ResumeLayout(false);
-		}
-
-		private BitmapButton MakeButton(string text, Rectangle bounds)
-		{
-			BitmapButton button = new BitmapButton();
-			button.Text = text;
-			button.Bounds = bounds;
-			button.ForeColor = SystemColors.ControlText;
-			return button;
 		}
 
 		public int WhiteBalance
