@@ -229,6 +229,7 @@ namespace PSE {
 			// A custom monitor profile whose file is missing falls back to sRGB.
 			if (!settingDlg.FMonitorProfileisS && !File.Exists(settingDlg.MonitorProfileName)) {
 				settingDlg.FMonitorProfileisS = true;
+				imageDataModel.FMonitorProfileIsSRGB = true;
 			}
 
 			Picker = new Cursor(new MemoryStream(Resources.Picker));

@@ -22,7 +22,7 @@ namespace PSE
 			{
 				case GammaType.MAKER_RGB_GAMMA:
 					// コントラスト -4～+4 : S 字カーブ
-					return MakeTable(3, x => x + 0.025 * imageDataModel.Contrast * Math.Sin(2.0 * Math.PI * x));
+					return MakeTable(3, x => x - 0.025 * imageDataModel.Contrast * Math.Sin(2.0 * Math.PI * x));
 				case GammaType.LAB_GAMMA:
 				{
 					MLibComunicator.PSE_GAMMA_LUT table = MakeTable(18, x => x);

@@ -44,18 +44,18 @@ static void apply_matrix(const int *m, double c[3])
 static void apply_lab_curves(const PSE_GAMMA_LUT *g, double hsl[3])
 {
 	int h0 = (int)(hsl[0] / 60) % 6, n, k;
-	double t = (hsl[0] - h0 * 60) / 60, w, d, x, y, L = 0, S = 0, dh = 0;
+	double t = (hsl[0] - h0 * 60) / 60, w, d, x, L = 0, S = 0, dh = 0;
 
 	for (n = 0; n < 2; n++) {
 		k = (h0 + n) % 6;
 		w = n ? t : 1 - t;
 		L += w * curve(g, k, hsl[2]);
 		S += w * curve(g, 6 + k, hsl[1]);
-		// hue: offset from the centre, -30..30 mapped to 0..1; slope 1 beyond
+		// hue: offset from the centre, -30..30 mapped to 0..1; the shift is read within
+		// +-15, where the curve is not clipped, and holds beyond
 		d = wrap180(hsl[0] - k * 60);
-		x = (d + 30) / 60;
-		y = x < 0 ? curve(g, 12 + k, 0) + x : x > 1 ? curve(g, 12 + k, 1) + x - 1 : curve(g, 12 + k, x);
-		dh += w * (y * 60 - 30 - d);
+		x = (fmax(-15, fmin(15, d)) + 30) / 60;
+		dh += w * (curve(g, 12 + k, x) - x) * 60;
 	}
 	hsl[0] = wrap360(hsl[0] + dh); hsl[1] = clamp01(S); hsl[2] = clamp01(L);
 }
