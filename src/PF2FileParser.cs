@@ -65,17 +65,26 @@ namespace PSE
 		/// </summary>
 		public void Load(string filename)
 		{
+			// 全部読めてから設定する（途中で読めなければ何も変えない）
 			Dictionary<string, string> values = Read(filename);
 			int[] partialData = values["PartialData"].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+			uint pictureStyle = uint.Parse(values["PictureStyle"]);
+			int sharpness = int.Parse(values["Sharpness"]);
+			int contrast = int.Parse(values["Contrast"]);
+			int colorSaturation = int.Parse(values["ColorSaturation"]);
+			int colorTone = int.Parse(values["ColorTone"]);
+			uint fineness = uint.Parse(values["Fineness"]);
+			uint threshold = uint.Parse(values["Threshold"]);
+			int basePartialDataNum = int.Parse(values["BasePartialDataNum"]);
 
-			imageDataModel.PictureStyle = uint.Parse(values["PictureStyle"]);
-			imageDataModel.Sharpness = int.Parse(values["Sharpness"]);
-			imageDataModel.Contrast = int.Parse(values["Contrast"]);
-			imageDataModel.ColorSaturation = int.Parse(values["ColorSaturation"]);
-			imageDataModel.ColorTone = int.Parse(values["ColorTone"]);
-			imageDataModel.Fineness = uint.Parse(values["Fineness"]);
-			imageDataModel.Threshold = uint.Parse(values["Threshold"]);
-			partialDataModel.BasePartialDataNum = int.Parse(values["BasePartialDataNum"]);
+			imageDataModel.PictureStyle = pictureStyle;
+			imageDataModel.Sharpness = sharpness;
+			imageDataModel.Contrast = contrast;
+			imageDataModel.ColorSaturation = colorSaturation;
+			imageDataModel.ColorTone = colorTone;
+			imageDataModel.Fineness = fineness;
+			imageDataModel.Threshold = threshold;
+			partialDataModel.BasePartialDataNum = basePartialDataNum;
 			if (IsPF3(filename))
 			{
 				partialDataModel.SetWorkPartialDataForPF3(partialData);

@@ -76,10 +76,15 @@ namespace PSE.Tests
 				&& view.ToolPalletWindow.Visible, 20000);
 		}
 
+		/// <summary>
+		/// Closes the window and lets its colour-table thread (polling every 100 ms) end before
+		/// the next window starts another.
+		/// </summary>
 		public static void Close(Form1 form)
 		{
 			form.Close();
 			Pump(() => form.IsDisposed, 5000);
+			Settle(300);
 		}
 
 		/// <summary>
