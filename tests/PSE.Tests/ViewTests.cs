@@ -27,7 +27,7 @@ namespace PSE.Tests
 
 		public static Bitmap Panel(Form1 f, int n) => TestApp.Field<Bitmap>(f, "imagePanel" + n);
 
-		public static MainController Main(Form1 f) => TestApp.Field<MainController>(TestApp.View(f), "mainController");
+		public static MainController Controller(Form1 f) => TestApp.Field<MainController>(TestApp.View(f), "mainController");
 
 		public static bool Near(Color a, Color e, int tol = 4) => Math.Abs(a.R - e.R) <= tol && Math.Abs(a.G - e.G) <= tol && Math.Abs(a.B - e.B) <= tol;
 
@@ -95,7 +95,7 @@ namespace PSE.Tests
 					Ui.Shows(form, n, (int)((i * 200 + 100) * mag), (int)(100 * mag), colors[i]);
 				}
 			}
-			NavigatorForm nav = Ui.Main(form).Navigator;
+			NavigatorForm nav = Ui.Controller(form).Navigator;
 			Assert.True(nav.Visible && view.ToolPalletWindow.Visible);
 			Assert.Equal(new Size(240, 60), TestApp.Field<Bitmap>(nav, "thumbnail").Size);
 			// each block is a quarter of the 240 x 60 thumbnail: blue's R, green's B, grey's luminance
@@ -130,7 +130,7 @@ namespace PSE.Tests
 		[Fact]
 		public void AtTwoHundredPercentScrollAndHandDragMoveTheViewAndTheNavigatorRectangle() => With((form, view) =>
 		{
-			Func<int> navX = () => TestApp.Field<Rectangle>(Ui.Main(form).Navigator, "viewRect").X;
+			Func<int> navX = () => TestApp.Field<Rectangle>(Ui.Controller(form).Navigator, "viewRect").X;
 			Ui.Click(form, "200 %");	// 1600 x 400
 			Assert.True(TestApp.Field<HScrollBar>(form, "hScroll").Enabled);
 			Assert.False(TestApp.Field<VScrollBar>(form, "vScroll").Enabled);
@@ -156,7 +156,7 @@ namespace PSE.Tests
 		[Fact]
 		public void RotateLeftAndRightTurnTheImage() => With((form, view) =>
 		{
-			ImageDocument doc = Ui.Main(form).ImageDocument;
+			ImageDocument doc = Ui.Controller(form).ImageDocument;
 			Ui.Click(form, "Rotate left");
 			Assert.Equal(8u, doc.Orientation);
 			Assert.Equal(new Size(200, 800), doc.ImageSize);
@@ -179,7 +179,7 @@ namespace PSE.Tests
 			Point red = new Point((int)(100 * view.Magnification), view.DrawXY.Y + (int)(100 * view.Magnification));
 			// a first move has dropped half images rebuilt (see the next test)
 			Ui.Mouse(form, "MouseMove", MouseButtons.None, red);
-			TestApp.Pump(() => Ui.Main(form).ImageDocument.GetHalfPartialImage() != null, 10000);
+			TestApp.Pump(() => Ui.Controller(form).ImageDocument.GetHalfPartialImage() != null, 10000);
 			int[][] values = { new[] { 0, 67, 47 }, new[] { 200, 40, 40 }, new[] { 44, 61, 41 } };
 			string[] names = { "H", "R", "L" };
 			for (int k = 0; k < 3; k++)
@@ -218,7 +218,7 @@ namespace PSE.Tests
 			texts = TestApp.AnswerMessageBoxes(() => Assert.True(view.DragCR2File(second)), DialogResult.Yes);
 			Assert.Contains(Msg.STR_MESSAGE_11, Assert.Single(texts));
 			Assert.Equal("Picture Style Editor - second.png", form.Text);
-			Assert.Equal(new Size(300, 150), Ui.Main(form).ImageDocument.ImageSize);
+			Assert.Equal(new Size(300, 150), Ui.Controller(form).ImageDocument.ImageSize);
 			Assert.True(view.FFit && Ui.Item(form, "Fit").Checked);
 			int c = (int)(75 * view.Magnification);
 			Ui.Shows(form, 2, c, c, yellow);
@@ -277,8 +277,8 @@ namespace PSE.Tests
 			}
 			With((form, view) =>
 			{
-				Assert.Equal(6u, Ui.Main(form).ImageDocument.Orientation);
-				Assert.Equal(new Size(200, 800), Ui.Main(form).ImageDocument.ImageSize);
+				Assert.Equal(6u, Ui.Controller(form).ImageDocument.Orientation);
+				Assert.Equal(new Size(200, 800), Ui.Controller(form).ImageDocument.ImageSize);
 				int x = (int)(100 * view.Magnification);
 				Ui.Shows(form, 2, x, x, Ui.Red, 12);
 				Ui.Shows(form, 2, x, 7 * x, Ui.Grey, 12);
