@@ -140,3 +140,15 @@ void ColorConv_LabtoRGB(int cs, const double lab[3], double rgb[3])
 	mul3(inv, xyz, lin);
 	for (i = 0; i < 3; i++) rgb[i] = from_linear(cs, lin[i]);
 }
+
+int ColorConv_Holds(const int *e, double h, double s, double l, double *hh)
+{
+	int k;
+	if (s < e[7] || s > e[11] || l < e[8] || l > e[12]) return 0;
+	for (k = -360; k <= 360; k += 360)
+		if (h + k >= e[6] && h + k <= e[10]) {
+			*hh = h + k;
+			return 1;
+		}
+	return 0;
+}

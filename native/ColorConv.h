@@ -12,4 +12,9 @@ void ColorConv_RGBtoLab(int cs, const double rgb[3], double lab[3]);
 /* result not clamped */
 void ColorConv_LabtoRGB(int cs, const double lab[3], double rgb[3]);
 
+/* entry e of a partial list (lower H,S,L at e[6..8], upper at e[10..12], whole units, lower/upper
+   hue unwrapped around the base) holds the colour h (0..360), s, l (0..100); *hh is h turned
+   by -360, 0 or +360 into the entry's hue range */
+int ColorConv_Holds(const int *e, double h, double s, double l, double *hh);
+
 #endif

@@ -89,20 +89,16 @@ static void apply_defined(const int *part, double hsl[3])
 // specific colours: the first entry holding the colour applies, w 1 at the base hue, 0 at the limits
 static void apply_specific(const int *part, double hsl[3])
 {
-	int j, k, count = part ? part[1] : 0;
-	double S = hsl[1] * 100, L = hsl[2] * 100, hh, w;
+	int j, count = part ? part[1] : 0;
+	double hh, w;
 
 	for (j = 0; j < count; j++) {
 		const int *e = part + 2 + j * ENTRY;
-		if (S < e[7] || S > e[11] || L < e[8] || L > e[12]) continue;
-		for (k = -360; k <= 360; k += 360) {
-			hh = hsl[0] + k;
-			if (hh < e[6] || hh > e[10]) continue;
-			if (hh <= e[2]) w = e[2] > e[6] ? (hh - e[6]) / (e[2] - e[6]) : 1;
-			else w = e[10] > e[2] ? (e[10] - hh) / (e[10] - e[2]) : 1;
-			add_change(hsl, e, w);
-			return;
-		}
+		if (!ColorConv_Holds(e, hsl[0], hsl[1] * 100, hsl[2] * 100, &hh)) continue;
+		if (hh <= e[2]) w = e[2] > e[6] ? (hh - e[6]) / (e[2] - e[6]) : 1;
+		else w = e[10] > e[2] ? (e[10] - hh) / (e[10] - e[2]) : 1;
+		add_change(hsl, e, w);
+		return;
 	}
 }
 

@@ -280,13 +280,11 @@ void HSLWarningImage(int w, int h, int stride, HSL lower, HSL upper, uint8_t *bu
 	}
 }
 
-// entry e of a 17-int partial list holds the colour c (lower/upper hue unwrapped)
+// entry e of a 17-int partial list holds the colour c
 static int holds(const int *e, const int c[3])
 {
-	int k;
-	for (k = -360; k <= 360; k += 360)
-		if (c[0] + k >= e[6] && c[0] + k <= e[10]) break;
-	return k <= 360 && c[1] >= e[7] && c[1] <= e[11] && c[2] >= e[8] && c[2] <= e[12];
+	double hh;
+	return ColorConv_Holds(e, c[0], c[1], c[2], &hh);
 }
 
 void conflictWarningImageEx(int w, int h, int stride, uint8_t *buf, int *partialInfo, int *checkOnOff, int index, int *outConflict)
