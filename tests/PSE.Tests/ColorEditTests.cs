@@ -81,14 +81,9 @@ namespace PSE.Tests
 			return Control<CheckedListBox>(form, "colorList").Items.Cast<string>().ToArray();
 		}
 
-		internal static bool Near(Color e, Color a, int tolerance = 3)
-		{
-			return Math.Abs(e.R - a.R) <= tolerance && Math.Abs(e.G - a.G) <= tolerance && Math.Abs(e.B - a.B) <= tolerance;
-		}
-
 		static void AssertNear(Color expected, Color actual)
 		{
-			Assert.True(Near(expected, actual), "expected " + expected + ", got " + actual);
+			Assert.True(TestApp.Near(expected, actual, 3), "expected " + expected + ", got " + actual);
 		}
 
 		[Fact]
@@ -114,10 +109,10 @@ namespace PSE.Tests
 			AssertNear(Blocks[Red], TestApp.Field<Bitmap>(form, "imagePanel1").GetPixel(red.X, red.Y - TestApp.View(form).DrawXY.Y));
 
 			list.SetItemChecked(0, false);
-			AssertNear(Blocks[Red], After(form, c => Near(Blocks[Red], c[Red]))[Red]);
+			AssertNear(Blocks[Red], After(form, c => TestApp.Near(Blocks[Red], c[Red], 3))[Red]);
 			list.SetItemChecked(0, true);
 			values[6].Value = 10;	// upper hue: the orange block falls outside
-			edited = After(form, c => c[Red].GetHue() > 20 && Near(Blocks[Orange], c[Orange]));
+			edited = After(form, c => c[Red].GetHue() > 20 && TestApp.Near(Blocks[Orange], c[Orange], 3));
 			Assert.InRange(edited[Red].GetHue(), 20, 50);
 			AssertNear(Blocks[Orange], edited[Orange]);
 
@@ -127,7 +122,7 @@ namespace PSE.Tests
 			Assert.Equal(new[] { "1: H 0 S 72 L 51", "2: H 22 S 79 L 53" }, Items(form));
 			Delete(form);
 			Assert.Equal(new[] { "1: H 22 S 79 L 53" }, Items(form));
-			AssertNear(Blocks[Red], After(form, c => Near(Blocks[Red], c[Red]))[Red]);
+			AssertNear(Blocks[Red], After(form, c => TestApp.Near(Blocks[Red], c[Red], 3))[Red]);
 		}
 
 		[Fact]
@@ -135,7 +130,7 @@ namespace PSE.Tests
 		{
 			Control<ComboBox>(form, "defColorCombo").SelectedIndex = 4;	// Blue
 			Control<NumericUpDown[]>(form, "defColorUpDown")[1].Value = -50;
-			Color[] edited = After(form, c => !Near(Blocks[Blue], c[Blue], 20));
+			Color[] edited = After(form, c => !TestApp.Near(Blocks[Blue], c[Blue], 20));
 			Assert.True(edited[Blue].GetSaturation() < 0.6, "blue " + edited[Blue]);
 			foreach (int b in new[] { Red, Green, Grey, Orange })
 				AssertNear(Blocks[b], edited[b]);

@@ -28,8 +28,7 @@ namespace PSE.Tests
 				for (int x = 0; x < expected.Width; x++)
 				{
 					Color e = map(expected.GetPixel(x, y)), a = actual.GetPixel(x, y);
-					Assert.True(Math.Abs(e.R - a.R) <= 1 && Math.Abs(e.G - a.G) <= 1 && Math.Abs(e.B - a.B) <= 1,
-						"pixel " + x + "," + y + ": expected " + e + ", got " + a);
+					Assert.True(TestApp.Near(e, a, 1), "pixel " + x + "," + y + ": expected " + e + ", got " + a);
 				}
 		}
 

@@ -40,7 +40,7 @@ namespace PSE.Tests
 
 		void AssertAfter(Color[] expected, int skip = -1)
 		{
-			Func<Color[], bool> same = shown => shown.Select((c, b) => b == skip || Near(expected[b], c, 2)).All(x => x);
+			Func<Color[], bool> same = shown => shown.Select((c, b) => b == skip || TestApp.Near(expected[b], c, 2)).All(x => x);
 			Color[] after = After(form, same);
 			Assert.True(same(after), "expected " + string.Join(" ", expected) + ", got " + string.Join(" ", after));
 		}

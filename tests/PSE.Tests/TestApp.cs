@@ -148,6 +148,14 @@ namespace PSE.Tests
 		}
 
 		/// <summary>
+		/// Each channel of a within tolerance of b's.
+		/// </summary>
+		public static bool Near(Color a, Color b, int tolerance)
+		{
+			return Math.Abs(a.R - b.R) <= tolerance && Math.Abs(a.G - b.G) <= tolerance && Math.Abs(a.B - b.B) <= tolerance;
+		}
+
+		/// <summary>
 		/// A PNG (or another format) of coloured blocks side by side, each size x size.
 		/// </summary>
 		public static string MakeImage(string name, int size, params Color[] colors)

@@ -29,8 +29,6 @@ namespace PSE.Tests
 
 		public static MainController Controller(Form1 f) => TestApp.Field<MainController>(TestApp.View(f), "mainController");
 
-		public static bool Near(Color a, Color e, int tol = 4) => Math.Abs(a.R - e.R) <= tol && Math.Abs(a.G - e.G) <= tol && Math.Abs(a.B - e.B) <= tol;
-
 		// a mouse event on a panel, through Form1's own handlers
 		public static void Mouse(Form1 f, string evt, MouseButtons b, Point p, string panel = "panelAfter") =>
 			typeof(Control).GetMethod("On" + evt, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null)
@@ -56,7 +54,7 @@ namespace PSE.Tests
 			return c;
 		}
 
-		public static void Shows(Form1 f, int n, int x, int y, Color e, int tol = 4) => Wait(f, n, () => new Point(x, y), c => Near(c, e, tol), "expected " + e);
+		public static void Shows(Form1 f, int n, int x, int y, Color e, int tol = 4) => Wait(f, n, () => new Point(x, y), c => TestApp.Near(c, e, tol), "expected " + e);
 	}
 
 	// Opening and viewing an image: Form1 with its ViewController, the render thread and the stand-in engine.
@@ -199,9 +197,9 @@ namespace PSE.Tests
 		{
 			int x = (int)(100 * view.Magnification);
 			TestApp.Field<NumericUpDown>(view.ToolPalletWindow, "contrastUpDown").Value = 4;
-			Color after = Ui.Wait(form, 2, () => new Point(x, x), c => !Ui.Near(c, Ui.Red), "after image changed");
+			Color after = Ui.Wait(form, 2, () => new Point(x, x), c => !TestApp.Near(c, Ui.Red, 4), "after image changed");
 			Assert.True(after.R > 205 && after.G < 35, "more contrast spreads red's channels apart: " + after);
-			Assert.True(Ui.Near(Ui.Panel(form, 1).GetPixel(x, x), Ui.Red));
+			Assert.True(TestApp.Near(Ui.Panel(form, 1).GetPixel(x, x), Ui.Red, 4));
 		});
 
 		[Fact]

@@ -56,10 +56,10 @@ namespace PSE.Tests
 			TestApp.Field<NumericUpDown>(dlg, "exposureUpDown").Value = 1;
 			Wait(form, 1, 100, 100, c => c.G > 165, "+1 EV brightens");
 			Press(dlg, "Reset exposure");
-			Wait(form, 1, 100, 100, c => Ui.Near(c, warm, 2), "reset exposure");
+			Wait(form, 1, 100, 100, c => TestApp.Near(c, warm, 2), "reset exposure");
 			dlg.Close();
 			Assert.True(view.ToolPalletWindow.Visible && before.Visible && after.Visible && !dlg.Visible && !Ui.Item(form, Menu).Checked);
-			Wait(form, 2, 100, 100, c => Ui.Near(c, warm, 3), "after image with the edit");
+			Wait(form, 2, 100, 100, c => TestApp.Near(c, warm, 3), "after image with the edit");
 			TestApp.Pump(() => Ui.Panel(form, 1).Width == Ui.Panel(form, 2).Width, 10000);
 		});
 
@@ -73,7 +73,7 @@ namespace PSE.Tests
 			Ui.Mouse(form, "MouseClick", MouseButtons.Left, at(300, 100), "panelBefore");
 			Wait(form, 1, 300, 100, Neutral, "clicked block neutral");
 			Press(dlg, "Reset white balance");
-			Wait(form, 1, 300, 100, c => Ui.Near(c, Tint), "shot settings again");
+			Wait(form, 1, 300, 100, c => TestApp.Near(c, Tint, 4), "shot settings again");
 			// turned left the tinted block is on top; the click is mapped back to the stored image
 			Ui.Click(form, "Rotate left");
 			Ui.Mouse(form, "MouseClick", MouseButtons.Left, at(100, 100), "panelBefore");

@@ -44,8 +44,7 @@ namespace PSE.Tests
 
 		static void Near(Color expected, Color actual, int tolerance)
 		{
-			Assert.True(Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance
-				&& Math.Abs(expected.B - actual.B) <= tolerance, "expected " + expected + ", got " + actual);
+			Assert.True(TestApp.Near(expected, actual, tolerance), "expected " + expected + ", got " + actual);
 		}
 
 		// 24bpp bitmap of the given rows (widths not a multiple of 4: the stride is padded)
