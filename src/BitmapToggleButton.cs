@@ -174,6 +174,21 @@ namespace PSE
 
 
         /// <summary>
+        /// 絵のないボタン用: ON の間はボタンの大きさの暗い色を仮の絵にする（文字はその上に描く）
+        /// </summary>
+        internal void SetPlainCheckedImages()
+        {
+            Bitmap image = new Bitmap(Width, Height);
+            using (Graphics g = Graphics.FromImage(image))
+            {
+                g.Clear(SystemColors.ControlDark);
+            }
+            ImageNormalChecked = image;
+            ImageFocusedChecked = image;
+            ImageMouseOverChecked = image;
+        }
+
+        /// <summary>
         /// Copies the three pictures for the given state into the base image slots and repaints; a
         /// null picture is copied as null.
         /// </summary>

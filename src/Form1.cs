@@ -42,7 +42,7 @@ namespace PSE
 
 		public Form1()
 		{
-			Text = "Picture Style Editor";
+			Text = "PSE";
 			ClientSize = new Size(1000, 660);
 			KeyPreview = true;
 			AllowDrop = true;
@@ -334,7 +334,7 @@ namespace PSE
 
 		private void ScrollBarScroll(object sender, ScrollEventArgs e)
 		{
-			viewController.ScrollBarChanged(e.ScrollOrientation, e.Type, e.NewValue);
+			viewController.ScrollBarChanged(sender == vScroll ? ScrollOrientation.VerticalScroll : ScrollOrientation.HorizontalScroll, e.Type, e.NewValue);
 		}
 
 		private void UpdateCursor(object sender, EventArgs e)
@@ -345,7 +345,7 @@ namespace PSE
 
 		private void InitiateForm(object sender, EventArgs e)
 		{
-			Text = "Picture Style Editor - " + Path.GetFileName(imageDataModel.Filename);
+			Text = "PSE - " + Path.GetFileName(imageDataModel.Filename);
 		}
 
 		private void TerminateFirstGenzo(object sender, EventArgs e)

@@ -99,12 +99,12 @@ namespace PSE
 			if (fBefore)
 			{
 				param.Genzo_parameter_b = new Parameter(imageDataModel.WhiteBalance, imageDataModel.whiteBalanceColorTemp,
-					imageDataModel.ClickWBPoint, imageDataModel.DigitalExposure, null, 0);
+					imageDataModel.ClickWBPoint, imageDataModel.DigitalExposure, imageDataModel.InitialSharpness, null, 0);
 			}
 			if (fAfter)
 			{
 				param.Genzo_parameter_a = new Parameter(imageDataModel.WhiteBalance, imageDataModel.whiteBalanceColorTemp,
-					imageDataModel.ClickWBPoint, imageDataModel.DigitalExposure, mLibComunicator.Lucky, mLibComunicator.LuckyPointNum);
+					imageDataModel.ClickWBPoint, imageDataModel.DigitalExposure, imageDataModel.Sharpness, mLibComunicator.Lucky, mLibComunicator.LuckyPointNum);
 			}
 			lock (genzoQueue)
 			{

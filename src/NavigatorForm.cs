@@ -33,7 +33,15 @@ namespace PSE
 		{
 			this.mainController = mainController;
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// 位置は表示する時に読む（前のナビゲータの位置は作った後で保存される）
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
 			this.Location = Properties.Settings.Default.NavigatorLocation;
+			base.OnLoad(e);
 		}
 
 		private void InitializeComponent()

@@ -1388,6 +1388,7 @@ namespace PSE {
 							// WhiteBalance is set to -1 to mark the clicked point as the source.
 							imageDataModel.ClickWBPoint = CalcOrientation1Position(clickPoint);
 							imageDataModel.WhiteBalance = -1;
+							wb_DigitalExposuerDlg.WhiteBalance = -1;
 
 							mainController.GenzoThumnailAndImage(CalculateSrcRectangle(), CalculateDestSize(), imageXY, magnification);
 						}

@@ -44,6 +44,7 @@ namespace PSE
 
 		private Bitmap wheelBase;		// 色相環（表示用の色管理済み）
 		private Bitmap wheel;			// 色相環と選んだ色の印
+		private ColorManagement wheelManage;	// wheelBase を作った時の表示の色管理
 		private int[] repeatColor = new int[0];
 		private bool fUpdating = false;	// コントロールに値を設定中
 
@@ -51,7 +52,6 @@ namespace PSE
 		{
 			this.mainController = mainController;
 			InitializeComponent();
-			this.Location = Properties.Settings.Default.ToolPalletLocation;
 			mLibComunicator.TerminateCalcLucky += new MLibComunicator.TerminateCalcLuckyEventHandler(TerminateCalcLucky);
 			defColorCombo.SelectedIndex = 0;
 			colorSpaceIndexCombo.SelectedIndex = imageDataModel.ColorSpaceIndex;
@@ -105,6 +105,7 @@ namespace PSE
 			pickButton.Text = "Pick colour";
 			pickButton.ForeColor = SystemColors.ControlText;
 			pickButton.Bounds = new Rectangle(8, y, 100, 26);
+			pickButton.SetPlainCheckedImages();
 			pickButton.Click += (s, e) => imageDataModel.FColorPick = pickButton.Checked;
 			BitmapButton deleteButton = BitmapButton.Create("Delete", new Rectangle(114, y, 70, 26));
 			deleteButton.Click += new EventHandler(ClickDelete);
@@ -482,13 +483,11 @@ namespace PSE
 				colorList.Items.Add(repeatColor[i] == 1 ? text + "  (overlaps)" : text, partialDataModel.GetChecked(i));
 			}
 			colorList.SelectedIndex = selectedIndex;
+			colorList.Invalidate();		// クリックの処理中に作り直すとチェックが古いまま描かれるので全部描き直す
 			for (int i = 0; i < 12; i++)
 			{
 				colorUpDown[i].Enabled = selectedIndex != -1;
-				if (selectedIndex != -1)
-				{
-					SetUpDownValue(colorUpDown[i], partialDataModel.GetHSLData((PartialDataModel.ColorMode_HSL)i));
-				}
+				SetUpDownValue(colorUpDown[i], selectedIndex != -1 ? partialDataModel.GetHSLData((PartialDataModel.ColorMode_HSL)i) : 0);
 			}
 			fUpdating = false;
 			UpdateSelectedColorLabel();
@@ -522,8 +521,13 @@ namespace PSE
 		/// </summary>
 		public void UpdateCircleWheel()
 		{
-			if (wheelBase == null)
+			if (wheelBase == null || wheelManage != imageDataModel.DisplayManage)
 			{
+				if (wheelBase != null)
+				{
+					wheelBase.Dispose();
+				}
+				wheelManage = imageDataModel.DisplayManage;
 				wheelBase = MakeWheel();
 			}
 			Bitmap bmp = new Bitmap(wheelBase);
@@ -586,11 +590,6 @@ namespace PSE
 		/// </summary>
 		public void ChangeColorSpace()
 		{
-			if (wheelBase != null)
-			{
-				wheelBase.Dispose();
-				wheelBase = null;
-			}
 			UpdateColorList();
 			UpdateCircleWheel();
 		}
@@ -636,14 +635,14 @@ namespace PSE
 				pf2FileParser.GetCaptionAndCopyRight(filename, ref caption, ref copyright, ref lenOverFlow);
 				if (lenOverFlow == 1)
 				{
-					MessageBox.Show(Properties.PSE.STR_MESSAGE_2, "Picture Style Editor", MessageBoxButtons.OK);
+					MessageBox.Show(Properties.PSE.STR_MESSAGE_2, "PSE", MessageBoxButtons.OK);
 					return;
 				}
 				pf2FileParser.Load(filename);
 			}
 			catch
 			{
-				MessageBox.Show(Properties.PSE.STR_MESSAGE_8, "Picture Style Editor", MessageBoxButtons.OK);
+				MessageBox.Show(Properties.PSE.STR_MESSAGE_8, "PSE", MessageBoxButtons.OK);
 				return;
 			}
 			mainController.Caption = caption;
@@ -694,7 +693,7 @@ namespace PSE
 			}
 			catch
 			{
-				MessageBox.Show(Properties.PSE.STR_MESSAGE_8, "Picture Style Editor", MessageBoxButtons.OK);
+				MessageBox.Show(Properties.PSE.STR_MESSAGE_8, "PSE", MessageBoxButtons.OK);
 				return false;
 			}
 			mainController.Caption = caption;
@@ -760,6 +759,15 @@ namespace PSE
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// 位置は表示する時に読む（前のパレットの位置は作った後で保存される）
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			this.Location = Properties.Settings.Default.ToolPalletLocation;
+			base.OnLoad(e);
+		}
 
 		protected override void OnShown(EventArgs e)
 		{

@@ -59,6 +59,7 @@ namespace PSE
 			clickWBButton.Text = "Click white balance";
 			clickWBButton.ForeColor = SystemColors.ControlText;
 			clickWBButton.Bounds = new Rectangle(10, 70, 190, 28);
+			clickWBButton.SetPlainCheckedImages();
 			clickWBButton.Click += new EventHandler(ClickClickWB);
 
 			BitmapButton resetWBButton = BitmapButton.Create("Reset white balance", new Rectangle(205, 70, 150, 28));

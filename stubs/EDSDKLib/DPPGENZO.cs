@@ -1,11 +1,12 @@
 // Plain stand-in for the RAW development engine.
 // It develops ordinary image files (PNG, JPEG, BMP, TIFF, GIF) read in place of RAW files:
-// orientation, crop and scale, white balance, digital exposure and the colour table, nothing else.
+// orientation, crop and scale, white balance, digital exposure, the colour table and sharpness, nothing else.
 
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 
 namespace EDSDKLib
 {
@@ -83,6 +84,7 @@ namespace EDSDKLib
 				gains = WhiteBalanceGains(image, param);
 			}
 			bmp = Develop(scaled, gains, param);
+			Sharpen(bmp, param.Sharpness);
 			scaled.Dispose();
 			return S_OK;
 		}
@@ -275,6 +277,45 @@ namespace EDSDKLib
 				bmp.UnlockBits(d);
 			}
 			return bmp;
+		}
+
+		// unsharp mask over each pixel's 3x3 neighbourhood, stronger with the value, none at 0
+		static unsafe void Sharpen(Bitmap bmp, int sharpness)
+		{
+			if (sharpness <= 0)
+			{
+				return;
+			}
+			double k = sharpness / 4.0;
+			int w = bmp.Width, h = bmp.Height;
+			BitmapData d = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+			try
+			{
+				byte[] src = new byte[d.Stride * h];
+				Marshal.Copy(d.Scan0, src, 0, src.Length);
+				for (int y = 0; y < h; y++)
+				{
+					byte* p = (byte*)d.Scan0 + (long)y * d.Stride;
+					for (int x = 0; x < w * 3; x++)
+					{
+						int sum = 0, count = 0;
+						for (int j = Math.Max(y - 1, 0); j <= Math.Min(y + 1, h - 1); j++)
+						{
+							for (int i = Math.Max(x / 3 - 1, 0); i <= Math.Min(x / 3 + 1, w - 1); i++, count++)
+							{
+								sum += src[j * d.Stride + i * 3 + x % 3];
+							}
+						}
+						int c = src[y * d.Stride + x];
+						double v = c + k * (c - (double)sum / count) + 0.5;
+						p[x] = v <= 0 ? (byte)0 : v >= 255 ? (byte)255 : (byte)v;
+					}
+				}
+			}
+			finally
+			{
+				bmp.UnlockBits(d);
+			}
 		}
 	}
 }

@@ -11,16 +11,19 @@ namespace EDSDKLib
 		public int ColorTemp { get; }
 		public Point ClickWBPoint { get; }
 		public double DigitalExposure { get; }
+		// 0 (none) .. 7
+		public int Sharpness { get; }
 		// ushort[3*n^3], index c*n^3 + (r*n+g)*n + b, values 0..65535; null = no table
 		public ushort[] ColorTable { get; }
 		public int GridNum { get; }
 
-		public Parameter(int whiteBalance, int colorTemp, Point clickWBPoint, double digitalExposure, ushort[] colorTable, int gridNum)
+		public Parameter(int whiteBalance, int colorTemp, Point clickWBPoint, double digitalExposure, int sharpness, ushort[] colorTable, int gridNum)
 		{
 			WhiteBalance = whiteBalance;
 			ColorTemp = colorTemp;
 			ClickWBPoint = clickWBPoint;
 			DigitalExposure = digitalExposure;
+			Sharpness = sharpness;
 			ColorTable = colorTable;
 			GridNum = gridNum;
 		}

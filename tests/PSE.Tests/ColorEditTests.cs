@@ -153,6 +153,27 @@ namespace PSE.Tests
 		}
 
 		[Fact]
+		public void HigherSharpnessChangesTheAfterImageAndNotTheBeforeImage()
+		{
+			// the row through the blocks' centres on panel n
+			Func<int, Color[]> row = n =>
+			{
+				Bitmap panel = TestApp.Field<Bitmap>(form, "imagePanel" + n);
+				int y = At(form, Red).Y - TestApp.View(form).DrawXY.Y;
+				return Enumerable.Range(0, panel.Width).Select(x => panel.GetPixel(x, y)).ToArray();
+			};
+			Color[] before = row(1), after = row(2);
+			Control<NumericUpDown>(form, "sharpnessUpDown").Value = 7;
+			Assert.Equal(7, ImageDataModel.Instanse.Sharpness);
+			TestApp.Pump(() => !row(2).SequenceEqual(after), 10000);
+			// both panels developed again: the before image keeps the image's own sharpness
+			Ui.Click(form, "100 %");
+			Ui.Shows(form, 1, Size * 3 / 2, Size / 2, Blocks[Green]);
+			Ui.Click(form, "Fit");
+			TestApp.Pump(() => row(1).SequenceEqual(before), 10000);
+		}
+
+		[Fact]
 		public void WarningsFlashOverTheAfterImageAndExcludeEachOther()
 		{
 			ViewController view = TestApp.View(form);

@@ -104,7 +104,7 @@ namespace PSE.Tests
 			}
 			Assert.All(((ToolStripMenuItem)form.MainMenuStrip.Items[1]).DropDownItems.OfType<ToolStripMenuItem>(), i => Assert.True(i.Enabled, i.Text));
 			Assert.True(Ui.Item(form, "Fit").Checked);
-			Assert.Equal("Picture Style Editor - blocks.png", form.Text);
+			Assert.Equal("PSE - blocks.png", form.Text);
 		});
 
 		[Fact]
@@ -149,6 +149,19 @@ namespace PSE.Tests
 				Assert.Equal(x * 240 / 1600, navX());
 				Ui.Shows(form, 2, to > 0 ? 10 : view.WindowSize.Width - 10, 200, to > 0 ? Ui.Green : Ui.Grey);
 			}
+		});
+
+		[Fact]
+		public void TheVerticalScrollBarMovesTheViewDown() => With((form, view) =>
+		{
+			Ui.Click(form, "Rotate left");
+			Ui.Click(form, "200 %");	// 400 x 1600
+			VScrollBar bar = TestApp.Field<VScrollBar>(form, "vScroll");
+			Assert.True(bar.Enabled);
+			// Mono's VScrollBar reports every scroll as horizontal, as this event does
+			typeof(ScrollBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(bar, new object[] { new ScrollEventArgs(ScrollEventType.ThumbPosition, 300) });
+			Assert.Equal(new Point(0, 300), view.ImageXY);
 		});
 
 		[Fact]
@@ -209,18 +222,22 @@ namespace PSE.Tests
 			Color yellow = Color.FromArgb(220, 200, 40), cyan = Color.FromArgb(40, 200, 220);
 			string second = TestApp.MakeImage("second.png", 150, yellow, cyan);
 			Ui.Click(form, "200 %");
+			// the new palette and navigator open where the old ones were moved to
+			view.ToolPalletWindow.Location = new Point(120, 40);
+			Ui.Controller(form).Navigator.Location = new Point(140, 60);
 			List<string> texts = TestApp.AnswerMessageBoxes(() => view.DragCR2File(second), DialogResult.No);
 			Assert.Contains(Msg.STR_MESSAGE_11, Assert.Single(texts));
 			Assert.Equal(first, ImageDataModel.Instanse.Filename);
 			Assert.Equal(2.0, view.Magnification);
 			texts = TestApp.AnswerMessageBoxes(() => Assert.True(view.DragCR2File(second)), DialogResult.Yes);
 			Assert.Contains(Msg.STR_MESSAGE_11, Assert.Single(texts));
-			Assert.Equal("Picture Style Editor - second.png", form.Text);
+			Assert.Equal("PSE - second.png", form.Text);
 			Assert.Equal(new Size(300, 150), Ui.Controller(form).ImageDocument.ImageSize);
 			Assert.True(view.FFit && Ui.Item(form, "Fit").Checked);
 			int c = (int)(75 * view.Magnification);
 			Ui.Shows(form, 2, c, c, yellow);
 			Ui.Shows(form, 1, 3 * c, c, cyan);
+			Assert.Equal(new[] { new Point(120, 40), new Point(140, 60) }, new[] { view.ToolPalletWindow.Location, Ui.Controller(form).Navigator.Location });
 		});
 
 		[Fact]

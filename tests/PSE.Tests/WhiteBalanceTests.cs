@@ -71,7 +71,12 @@ namespace PSE.Tests
 			toggle.PerformClick();
 			Assert.True(ImageDataModel.Instanse.FClickWB);
 			Ui.Mouse(form, "MouseClick", MouseButtons.Left, at(300, 100), "panelBefore");
-			Wait(form, 1, 300, 100, Neutral, "clicked block neutral");
+			Color neutral = Wait(form, 1, 300, 100, Neutral, "clicked block neutral");
+			// a later change in the dialog keeps the click white balance
+			TestApp.Field<NumericUpDown>(dlg, "exposureUpDown").Value = 0.5m;
+			Assert.Equal(-1, ImageDataModel.Instanse.WhiteBalance);
+			Wait(form, 1, 300, 100, c => Neutral(c) && c.G > neutral.G + 10, "click white balance half a stop brighter");
+			Press(dlg, "Reset exposure");
 			Press(dlg, "Reset white balance");
 			Wait(form, 1, 300, 100, c => TestApp.Near(c, Tint, 4), "shot settings again");
 			// turned left the tinted block is on top; the click is mapped back to the stored image
