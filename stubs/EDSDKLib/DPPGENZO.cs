@@ -84,7 +84,6 @@ namespace EDSDKLib
 				gains = WhiteBalanceGains(image, param);
 			}
 			bmp = Develop(scaled, gains, param);
-			Sharpen(bmp, param.Sharpness);
 			scaled.Dispose();
 			return S_OK;
 		}
@@ -203,7 +202,7 @@ namespace EDSDKLib
 			return new double[] { sum[0] / n, sum[1] / n, sum[2] / n };
 		}
 
-		// white balance and exposure in linear light, then the colour table, per pixel of src into a new 24 bpp bitmap
+		// white balance and exposure in linear light, then the colour table, per pixel of src into a new 24 bpp bitmap, then sharpness
 		static unsafe Bitmap Develop(Bitmap src, double[] gains, Parameter param)
 		{
 			double ev = Math.Pow(2, param.DigitalExposure);
@@ -270,6 +269,7 @@ namespace EDSDKLib
 						}
 					}
 				}
+				Sharpen(d, param.Sharpness);
 			}
 			finally
 			{
@@ -279,42 +279,35 @@ namespace EDSDKLib
 			return bmp;
 		}
 
-		// unsharp mask over each pixel's 3x3 neighbourhood, stronger with the value, none at 0
-		static unsafe void Sharpen(Bitmap bmp, int sharpness)
+		// unsharp mask over each pixel's 3x3 neighbourhood, stronger with the value, none at 0; done on
+		// the still locked pixels, as locking the developed 24 bpp bitmap again to write corrupts libgdiplus's heap
+		static unsafe void Sharpen(BitmapData d, int sharpness)
 		{
 			if (sharpness <= 0)
 			{
 				return;
 			}
 			double k = sharpness / 4.0;
-			int w = bmp.Width, h = bmp.Height;
-			BitmapData d = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-			try
+			int w = d.Width, h = d.Height;
+			byte[] src = new byte[d.Stride * h];
+			Marshal.Copy(d.Scan0, src, 0, src.Length);
+			for (int y = 0; y < h; y++)
 			{
-				byte[] src = new byte[d.Stride * h];
-				Marshal.Copy(d.Scan0, src, 0, src.Length);
-				for (int y = 0; y < h; y++)
+				byte* p = (byte*)d.Scan0 + (long)y * d.Stride;
+				for (int x = 0; x < w * 3; x++)
 				{
-					byte* p = (byte*)d.Scan0 + (long)y * d.Stride;
-					for (int x = 0; x < w * 3; x++)
+					int sum = 0, count = 0;
+					for (int j = Math.Max(y - 1, 0); j <= Math.Min(y + 1, h - 1); j++)
 					{
-						int sum = 0, count = 0;
-						for (int j = Math.Max(y - 1, 0); j <= Math.Min(y + 1, h - 1); j++)
+						for (int i = Math.Max(x / 3 - 1, 0); i <= Math.Min(x / 3 + 1, w - 1); i++, count++)
 						{
-							for (int i = Math.Max(x / 3 - 1, 0); i <= Math.Min(x / 3 + 1, w - 1); i++, count++)
-							{
-								sum += src[j * d.Stride + i * 3 + x % 3];
-							}
+							sum += src[j * d.Stride + i * 3 + x % 3];
 						}
-						int c = src[y * d.Stride + x];
-						double v = c + k * (c - (double)sum / count) + 0.5;
-						p[x] = v <= 0 ? (byte)0 : v >= 255 ? (byte)255 : (byte)v;
 					}
+					int c = src[y * d.Stride + x];
+					double v = c + k * (c - (double)sum / count) + 0.5;
+					p[x] = v <= 0 ? (byte)0 : v >= 255 ? (byte)255 : (byte)v;
 				}
-			}
-			finally
-			{
-				bmp.UnlockBits(d);
 			}
 		}
 	}
