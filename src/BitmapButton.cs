@@ -326,6 +326,7 @@ namespace PSE
 					e.Graphics.TextRenderingHint = rendering;
 					e.Graphics.DrawString(this.Text, this.Font, Brushes.Gray, rect, format);
 				}
+				format.Dispose();
 				
 			}
 		}

@@ -240,13 +240,15 @@ namespace PSE
                     // Modifier bits are masked off, so Shift+Space or Ctrl+Enter toggle as well.
                     Keys key = keyData & Keys.KeyCode;
 
-                    if (key == Keys.Return || key == Keys.Space)
+                    // A plain Space or Return already raises Click through the base button (Space
+                    // on key-up, Return through the form), and OnClick toggles then; only a key
+                    // with a modifier, which the base ignores, is toggled here.
+                    if ((key == Keys.Return || key == Keys.Space) && (keyData & Keys.Modifiers) != 0)
                         Checked = !Checked;
                 }
             }
 
-            // The key is still passed to the base class after toggling; whether that also raises
-            // Click, and so flips the state a second time, depends on BitmapButton.
+            // The key is still passed to the base class after toggling.
             return base.ProcessCmdKey(ref msg, keyData);
         }
 

@@ -96,6 +96,7 @@ namespace PSE
 				// The return codes are not checked here; on failure hXform stays 0 and later calls
 				// to Apply pass that handle on.
 				UCS.UCSCreateColorMatchingXform(ref srcProfileDes, ref destProfileDes, IntPtr.Zero, ref this.hXform, 0, 0, 50, 2);
+				Marshal.FreeHGlobal(pXformPtr);
 				UCS.UCSEnableCache(this.hXform, UCS.UCS_DEFAULT_CACHE);
 			}
 			catch
@@ -162,10 +163,9 @@ namespace PSE
 		public Color ApplyColorManagement(Color inColor)
 		{
 			Bitmap bmpSrc = new Bitmap(1,1);
-			Bitmap bmpDest = new Bitmap(1,1);
+			Bitmap bmpDest = null;
 
 			bmpSrc.SetPixel(0, 0, inColor);
-			// The 1x1 bitmap made above is replaced here without being disposed.
 			bmpDest = ApplyColorManagement(bmpSrc);
 
 			if (bmpSrc!=null)
@@ -312,6 +312,7 @@ namespace PSE
 						// The trailing 50 and 2 are passed as they stand; ICCProfileOpen uses the
 						// same values.
 						fError = UCS.UCSCreateColorMatchingXform(ref srcProfileMEM, ref destProfileDes, IntPtr.Zero, ref uUCSHandle, 0,0, 50, 2);
+						Marshal.FreeHGlobal(pXformPtr);
 						if (fError == UCS.UCS_OK)
 						{
 							fError = UCS.UCSEnableCache(uUCSHandle,UCS.UCS_DEFAULT_CACHE);

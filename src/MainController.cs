@@ -128,14 +128,17 @@ namespace PSE
 			{
 				// マルチプルエクスポージャーならだめー
 				EDSDK.EdsMultipleExposureInfo multipleExposureInfo = new EDSDK.EdsMultipleExposureInfo();
-				// A multiple-exposure file is refused: the old document and flag are restored, and
-				// uint.MaxValue is returned instead of a library code.
+				// A multiple-exposure file is refused: the new document is released, the old
+				// document and flag are restored, and uint.MaxValue is returned instead of a library
+				// code. A failed query other than 10 is refused the same way with its own code.
 				dpp_err = imageDocument.EdsImage.GetProperty(16777763u, 0, ref multipleExposureInfo);
-				if(dpp_err == DPPGENZO.S_OK && multipleExposureInfo.MultipleExposure != 0u)
+				if(dpp_err != 10u && (dpp_err != DPPGENZO.S_OK || multipleExposureInfo.MultipleExposure != 0u))
 				{
+					imageDocument.EdsImage.Dispose();
+					imageDocument.EdsStream.Dispose();
 					imageDataModel.FSelectedPictureStyleIsMadeInSelnevel = bk;
 					imageDocument = imageDocumentBk;
-					return uint.MaxValue;
+					return dpp_err == DPPGENZO.S_OK ? uint.MaxValue : dpp_err;
 				}
 
 				// A result of 10 from the property query is replaced by 0 before it is returned.

@@ -159,16 +159,16 @@ namespace PSE
         /// <summary>
         /// Each setting either sets or clears its own bit, so those bits follow the current
         /// properties whatever OPENFILENAME already held. Bits that no property covers pass through
-        /// unchanged. With the defaults the covered bits come out as 1024 | 4096 | 2048 | 4 = 7172,
+        /// unchanged. With the defaults the covered bits come out as 4096 | 2048 | 4 = 6148,
         /// with 1, 512, 16 and 1048576 cleared.
         /// </summary>
         protected override bool RunDialog(IntPtr hwndOwner)
         {
             NativeMethods.OpenFileName ofn = this.OPENFILENAME;
-            if (this.AddExtension)
-                ofn.Flags |= 1024;
-            else
-                ofn.Flags &= ~1024;
+            // The default extension is appended only when it is handed on; bit 1024 is only
+            // reported back by the dialog.
+            if (!this.AddExtension)
+                ofn.lpstrDefExt = null;
 
             if (this.CheckFileExists)
                 ofn.Flags |= 4096;

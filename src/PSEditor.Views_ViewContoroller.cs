@@ -296,6 +296,8 @@ namespace PSE {
 						MessageBox.Show(PSE.STR_ERR_MESSAGE1, "Picture Style Editor", MessageBoxButtons.OK);
 						returnBool = false;
 					}
+				} else {
+					returnBool = false;
 				}
 			}else {
 				// Set before loading so code reached during loading sees an image, and reset on
@@ -678,6 +680,7 @@ namespace PSE {
 				// stay locked until this returns because its Scan0 is read here.
 				bool result = imageDataModel.DisplayManage.ApplyColorManagement(partialData, dispPartialData);
 				partialbmp.UnlockBits(partialData);
+				partialData = null;
 
 				// When colour management fails, the uncorrected strip is shown instead: the target
 				// bitmap is rebuilt as a copy of partialbmp and relocked so stretchEx below always
@@ -691,8 +694,9 @@ namespace PSE {
 				}
 
 				// partialbmp is no longer needed after this point; the fallback copy above has
-				// already been taken from it.
+				// already been taken from it. Cleared, so the catch block leaves it alone.
 				partialbmp.Dispose();
+				partialbmp = null;
 
 				bmp = new Bitmap(destSize.Width, destSize.Height);
 
@@ -1564,7 +1568,10 @@ namespace PSE {
 								return false;
 							}
 
-							DragCR2File(rawFilename);
+							// Nothing more is restored when the image was not opened or replaced.
+							if (!DragCR2File(rawFilename)) {
+								return false;
+							}
 							// Compared before the saved values overwrite them, so the dialog can
 							// tell whether the new image's white balance matches the saved one.
 							bool result = imageDataModel.WhiteBalance == Settings.Default.WhiteBalance && imageDataModel.whiteBalanceColorTemp == Settings.Default.ColorTemp;

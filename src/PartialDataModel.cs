@@ -488,6 +488,16 @@ namespace PSE
 			{
 				ColorData	data = colorDataList[selectedIndex];
 
+				// 現像モデルの色空間（colorSpace）を使って、データ処理空間の色空間データをpartialDataに設定する.
+				// The input is in the current space, so the entry is converted before it is written.
+				if(data.colorSpace != imageDataModel.ColorSpace)
+				{
+					HSLSettoHSLSetWithHighAccuracy((int)data.colorSpace,(int)imageDataModel.ColorSpace,
+						ref data.baseHSL,ref data.lowerHSL,ref data.upperHSL,ref data.reviseHSL);
+
+					data.colorSpace = imageDataModel.ColorSpace;
+				}
+
 				//HSLに入力値入力値（inVal)を設定
 				HSL	hsl = new HSL();
 				hsl.Hue = inVal1; 
@@ -573,15 +583,6 @@ namespace PSE
 						data.reviseHSL.Luminance = changedHSL.Luminance;
 						break;
 					}
-				}
-
-				// 現像モデルの色空間（colorSpace）を使って、データ処理空間の色空間データをpartialDataに設定する.
-				if(data.colorSpace != imageDataModel.ColorSpace)
-				{
-					HSLSettoHSLSetWithHighAccuracy((int)data.colorSpace,(int)imageDataModel.ColorSpace,
-						ref data.baseHSL,ref data.lowerHSL,ref data.upperHSL,ref data.reviseHSL);
-
-					data.colorSpace = imageDataModel.ColorSpace;
 				}
 
 				// 2014/09/09 between mモードおよび、色相面上の部分調整ではOnceChange = trueとする.
@@ -1139,6 +1140,7 @@ namespace PSE
 				ColorData data = colorDataList[i];
 
 				HSLSettoHSLSetWithHighAccuracy((int)b_colorSpace, (int)a_colorSpace, ref data.baseHSL, ref data.lowerHSL, ref data.upperHSL, ref data.reviseHSL);
+				data.colorSpace = a_colorSpace;
 
 				colorDataList[i] = data;
 			}
@@ -1153,7 +1155,15 @@ namespace PSE
 			int[] workPartialInfo = null;
 			if (colorDataList != null)
 			{
-				int count = basePartialDataNum;
+				// Only the base entries that the loop below writes are counted.
+				int count = 0;
+				for (int i = 0; i < basePartialDataNum; i++)
+				{
+					if(imageDataModel.FSelectedPictureStyleIsMadeInSelnevel && baseColorDataList[i].isChecked)
+					{
+						count++;
+					}
+				}
 
 				for (int i = 0; i < colorDataList.Count; i++)
 				{
@@ -1322,7 +1332,14 @@ namespace PSE
 		{
 			int[] workPartialInfo = null;
 			int count = 0;
-			count += basePartialDataNum;
+			// Unchecked base entries are not written below, so they are not counted.
+			for (int i = 0; i < basePartialDataNum; i++)
+			{
+				if(baseColorDataList[i].isChecked)
+				{
+					count++;
+				}
+			}
 			for (int i = 0; i < colorDataList.Count; i++)
 			{
 				ColorData data = (ColorData)colorDataList[i];

@@ -145,15 +145,15 @@ namespace PSE
 
         /// <summary>
         /// Each setting sets or clears its own bit, and bits no property covers pass through. With
-        /// the defaults this gives 1024 | 2048 | 2 = 3074, with 4096, 8192, 1048576 and 16 cleared.
+        /// the defaults this gives 2048 | 2 = 2050, with 4096, 8192, 1048576 and 16 cleared.
         /// </summary>
         protected override bool RunDialog(IntPtr hwndOwner)
         {
             NativeMethods.OpenFileName ofn = this.OPENFILENAME;
-            if (this.AddExtension)
-                ofn.Flags |= 1024;
-            else
-                ofn.Flags &= ~1024;
+            // The default extension is appended only when it is handed on; bit 1024 is only
+            // reported back by the dialog.
+            if (!this.AddExtension)
+                ofn.lpstrDefExt = null;
 
             if (this.CheckFileExists)
                 ofn.Flags |= 4096;

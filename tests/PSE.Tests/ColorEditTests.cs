@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -71,6 +72,17 @@ namespace PSE.Tests
 			view.MouseClick(At(form, block), beforePanel, MouseButtons.Left);
 		}
 
+		// a key on a focused control, handed on as the message loop does: PreProcessMessage, then the control's own WndProc
+		static void Press(Control control, Keys key)
+		{
+			foreach (int msg in new[] { 0x100, 0x101 })	// WM_KEYDOWN, WM_KEYUP
+			{
+				Message m = Message.Create(control.Handle, msg, (IntPtr)key, IntPtr.Zero);
+				if (!control.PreProcessMessage(ref m))
+					typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { m });
+			}
+		}
+
 		internal static void Delete(Form1 form)
 		{
 			TestApp.View(form).ToolPalletWindow.Controls.OfType<BitmapButton>().Single(b => b.Text == "Delete").PerformClick();
@@ -91,7 +103,7 @@ namespace PSE.Tests
 		{
 			CheckedListBox list = Control<CheckedListBox>(form, "colorList");
 			NumericUpDown[] values = Control<NumericUpDown[]>(form, "colorUpDown");
-			Control<BitmapToggleButton>(form, "pickButton").PerformClick();
+			Press(Control<BitmapToggleButton>(form, "pickButton"), Keys.Space);	// toggles once, and Click sees it on
 			Assert.True(ImageDataModel.Instanse.FColorPick);
 			Pick(form, Green, false);
 			Pick(form, Red, false);	// an untouched last pick is replaced by the next

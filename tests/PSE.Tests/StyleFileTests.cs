@@ -150,6 +150,15 @@ namespace PSE.Tests
 			Assert.Equal(new object[] { 9, 7000, 0.5 }, new object[] { wb.WhiteBalance, wb.ColorTemp, wb.DigitalExposure });
 			Assert.Equal(items, Items(form));
 			AssertAfter(edited);
+
+			string broken = Path.Combine(TestApp.Dir, "broken.png");	// the saved image no longer opens: nothing else is restored
+			File.WriteAllText(broken, "not an image");
+			Properties.Settings.Default.RawFilename = broken;
+			Properties.Settings.Default.WhiteBalance = 1;
+			bool restored = true;
+			Assert.Contains(Msg.STR_ERR_MESSAGE2, Answer(() => restored = TestApp.View(form).RoleBackApplicationSetting(), DialogResult.Yes));
+			Assert.False(restored);
+			Assert.Equal(new object[] { image, 9 }, new object[] { model.Filename, model.WhiteBalance });
 		}
 	}
 }

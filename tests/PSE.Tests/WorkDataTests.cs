@@ -190,6 +190,8 @@ namespace PSE.Tests
 			Assert.Equal(new[] { 0, 100, 43 }, Of(model.GetHSLData(Mode.kColorMode_BaseHSL)));
 			Assert.Equal(43, model.GetHSLData(HMode.kColorMode_BaseHSL_Luminance));
 			Assert.Equal(new[] { 330, 30 }, new[] { model.GetHSLData(HMode.kColorMode_LowerHSL_Hue), model.GetHSLData(HMode.kColorMode_UpperHSL_Hue) });
+			model.SetHSLData(Mode.kColorMode_BaseHSL, 0, 100, 43);	// typed in the current space: stored as typed
+			Assert.Equal(new[] { 0, 100, 43 }, Of(model.GetHSLData(Mode.kColorMode_BaseHSL)));
 			ImageDataModel.Instanse.ColorSpace = 1u;
 			Assert.Equal(new[] { 0, 100, 50 }, Of(model.GetHSLData(Mode.kColorMode_BaseHSL)));
 		}
@@ -201,15 +203,36 @@ namespace PSE.Tests
 			model.SetHSLData(Mode.kColorMode_ReviseHSL, 10, 10, -10);
 			Mode[] modes = { Mode.kColorMode_BaseHSL, Mode.kColorMode_LowerHSL, Mode.kColorMode_UpperHSL, Mode.kColorMode_ReviseHSL };
 			HSL[] before = Array.ConvertAll(modes, m => model.GetHSLData(m));
-			model.HSLToHSLWithColorSpace(1u, 2u);
-			Assert.NotEqual(Of(before[0]), Of(model.GetHSLData(Mode.kColorMode_BaseHSL)));
-			model.HSLToHSLWithColorSpace(2u, 1u);
-			for (int i = 0; i < modes.Length; i++)
+			Action unchanged = () =>
 			{
-				int[] a = Of(before[i]), b = Of(model.GetHSLData(modes[i]));
-				for (int k = 0; k < 3; k++)
-					Assert.True(Math.Abs(a[k] - b[k]) <= 1, modes[i] + ": " + string.Join(",", a) + " became " + string.Join(",", b));
-			}
+				for (int i = 0; i < modes.Length; i++)
+				{
+					int[] a = Of(before[i]), b = Of(model.GetHSLData(modes[i]));
+					for (int k = 0; k < 3; k++)
+						Assert.True(Math.Abs(a[k] - b[k]) <= 1, modes[i] + ": " + string.Join(",", a) + " became " + string.Join(",", b));
+				}
+			};
+			model.HSLToHSLWithColorSpace(1u, 2u);
+			ImageDataModel.Instanse.ColorSpace = 2u;
+			Assert.NotEqual(Of(before[0]), Of(model.GetHSLData(Mode.kColorMode_BaseHSL)));
+			ImageDataModel.Instanse.ColorSpace = 1u;
+			unchanged();	// the entries say they hold Adobe RGB, so they are read back into sRGB
+			model.HSLToHSLWithColorSpace(2u, 1u);
+			unchanged();
+		}
+
+		[Fact]
+		public void UncheckedBaseStyleEntriesAreNotCountedForTheColourTable()
+		{
+			model.AddColorData(0, 100, 50);
+			model.AddColorData(180, 100, 50);
+			int[] work = model.MakeWorkPartialData();
+			work[1] = 0;	// the first, a base-style entry, unchecked
+			model.BasePartialDataNum = 1;
+			model.SetWorkPartialData(work);
+			int[] specific = model.MakeSpecificColorPartialInfoForPF3(1u), partial = model.MakePartialInfo(1u);
+			Assert.Equal(new[] { 1, 2 + 21 }, new[] { specific[1], specific.Length });
+			Assert.Equal(new[] { 1, 2 + 17 }, new[] { partial[1], partial.Length });
 		}
 
 		[Fact]
