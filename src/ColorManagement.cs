@@ -741,29 +741,29 @@ namespace PSE
 
 		// Open create Color matching xform
 		[DllImport("Ucs32P.dll")]
-		public static extern uint UCSCreateColorMatchingXform([In, Out] ref ucsProfileDescriptor srcprofile, [In, Out] ref ucsProfileDescriptor destprofile, IntPtr a , [In, Out] ref uint hXform, int b, int c , int hints, int perceptual);
+		public static extern uint UCSCreateColorMatchingXform([In, Out] ref ucsProfileDescriptor srcprofile, [In, Out] ref ucsProfileDescriptor destprofile, IntPtr a , [In, Out] ref uint hXform, int b, int c , int hints, int intent);
 
 		// Open create Color matching xform
 		[DllImport("Ucs32P.dll")]
-		public static extern uint UCSCreateColorMatchingXform([In, Out] ref ucsProfileDescriptorForMEM srcprofile, [In, Out] ref ucsProfileDescriptor destprofile, IntPtr a , [In, Out] ref uint hXform, int b, int c , int hints, int perceptual);
+		public static extern uint UCSCreateColorMatchingXform([In, Out] ref ucsProfileDescriptorForMEM srcprofile, [In, Out] ref ucsProfileDescriptor destprofile, IntPtr a , [In, Out] ref uint hXform, int b, int c , int hints, int intent);
 
 
 		// Enables a caching method used to improve the performance of color matching transforms. 
 		[DllImport("Ucs32P.dll")]
-		public static extern uint UCSEnableCache(uint form,uint cache);
+		public static extern uint UCSEnableCache(uint xform,uint cache);
 
 		
 		// Match pixmap
 		[DllImport("Ucs32P.dll")]
-		public static extern uint UCSMatchPixmap(uint form,[In, Out] ref ucsPixmap srcPixmap,[In, Out] ref ucsPixmap destPixmapuint, IntPtr a , uint b);
+		public static extern uint UCSMatchPixmap(uint xform,[In, Out] ref ucsPixmap srcPixmap,[In, Out] ref ucsPixmap destPixmap, IntPtr a , uint b);
 
 		// Disables a caching method used to improve the performance of color matching transforms.
 		[DllImport("Ucs32P.dll")]
-		public static extern uint UCSDisableCache(uint form);
+		public static extern uint UCSDisableCache(uint xform);
 		
 		//Disposes of a color profile transform and frees the memory associated with its creation. 
         [DllImport("Ucs32P.dll")]
-		public static extern uint UCSDisposeXform(uint form);
+		public static extern uint UCSDisposeXform(uint xform);
 
 		
 		// Closes an existing color profile.  

@@ -242,14 +242,14 @@ namespace PSE
 
                 // データ
 
-                for (int mode = 0; mode < data.point_num; mode++)
+                for (int r = 0; r < data.point_num; r++)
                 {
-                    for (int main = 0; main < data.point_num; main++)
+                    for (int g = 0; g < data.point_num; g++)
                     {
-                        for (int main2 = 0; main2 < data.point_num; main2++)
+                        for (int b = 0; b < data.point_num; b++)
                         {
                             // > 横軸 B,N 
-                            int lp = (int)data.point[(mode * data.point_num + main) * data.point_num + main2];
+                            int lp = (int)data.point[(r * data.point_num + g) * data.point_num + b];
                             bw.Write(lp);
 
                             // > 横軸 F P
@@ -258,9 +258,9 @@ namespace PSE
                              * data.point_num
                              * data.point_num +
                                (
-                                     (mode * data.point_num + main)
+                                     (r * data.point_num + g)
                                   * data.point_num
-                                  + main2
+                                  + b
                                )];
                             bw.Write(lp);
 
@@ -271,9 +271,9 @@ namespace PSE
                              * data.point_num
                              * data.point_num +
                                (
-                                     (mode * data.point_num + main)
+                                     (r * data.point_num + g)
                                   * data.point_num
-                                  + main2
+                                  + b
                                )];
                             bw.Write(lp);
                         }

@@ -84,14 +84,14 @@ namespace PSE
 
 			uint result;
 			
-			uint v_PictureStyle;
+			uint pictureStyle;
 
 			// PictureStyle
-			result = edsImage.GetProperty(0x80000114, 0, out v_PictureStyle);
+			result = edsImage.GetProperty(0x80000114, 0, out pictureStyle);
 
 			if(result == EDSDK.EDS_ERR_OK)
 			{
-				imageDataModel.PictureStyle = v_PictureStyle;
+				imageDataModel.PictureStyle = pictureStyle;
 				CheckPictureStyle();
 				return true;
 			}

@@ -432,7 +432,7 @@ namespace PSE
 		/// <summary>
 		///   補正変更実行時に押されます（処理ファイルによって叩く先を変更してください）
 		/// </summary>
-		public void GenzoExeCute()
+		public void GenzoExecute()
 		{
 			viewController.ChangeProperty();
 		}

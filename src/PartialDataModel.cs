@@ -1491,8 +1491,8 @@ namespace PSE
 			}
 
 			int count = colorDataList.Count + baseCount;
-			int[] workWork = new int[1 + count * 15];
-			workWork[0] = count;
+			int[] workPartialData = new int[1 + count * 15];
+			workPartialData[0] = count;
 			if ((colorDataList != null) && (baseColorDataList != null))
 			{
 				
@@ -1516,36 +1516,36 @@ namespace PSE
 
 					if (data.isChecked == true)
 					{
-						workWork[j] = 1;
+						workPartialData[j] = 1;
 					}
 					else
 					{
-						workWork[j] = 0;
+						workPartialData[j] = 0;
 					}
 
-					workWork[j + 1] = 1;
+					workPartialData[j + 1] = 1;
 					// ColorSpace
-					workWork[j + 2] = (int)data.colorSpace;
+					workPartialData[j + 2] = (int)data.colorSpace;
 					// BaseHSL
-					workWork[j + 3] = data.baseHSL.Hue;
-					workWork[j + 4] = data.baseHSL.Saturation;
-					workWork[j + 5] = data.baseHSL.Luminance;
+					workPartialData[j + 3] = data.baseHSL.Hue;
+					workPartialData[j + 4] = data.baseHSL.Saturation;
+					workPartialData[j + 5] = data.baseHSL.Luminance;
 					// LowerHSL
-					workWork[j + 6] = data.lowerHSL.Hue;
-					workWork[j + 7] = data.lowerHSL.Saturation;
-					workWork[j + 8] = data.lowerHSL.Luminance;
+					workPartialData[j + 6] = data.lowerHSL.Hue;
+					workPartialData[j + 7] = data.lowerHSL.Saturation;
+					workPartialData[j + 8] = data.lowerHSL.Luminance;
 					// UpperHSL
-					workWork[j + 9] = data.upperHSL.Hue;
-					workWork[j + 10] = data.upperHSL.Saturation;
-					workWork[j + 11] = data.upperHSL.Luminance;
+					workPartialData[j + 9] = data.upperHSL.Hue;
+					workPartialData[j + 10] = data.upperHSL.Saturation;
+					workPartialData[j + 11] = data.upperHSL.Luminance;
 					// ReviseHSL
-					workWork[j + 12] = data.reviseHSL.Hue;
-					workWork[j + 13] = data.reviseHSL.Saturation;
-					workWork[j + 14] = data.reviseHSL.Luminance;
+					workPartialData[j + 12] = data.reviseHSL.Hue;
+					workPartialData[j + 13] = data.reviseHSL.Saturation;
+					workPartialData[j + 14] = data.reviseHSL.Luminance;
 					j += 15;
 				}
 			}				
-			return workWork;
+			return workPartialData;
 		}
 
 
@@ -1667,9 +1667,9 @@ namespace PSE
 			}
 
 			int count = colorDataList.Count + baseCount + countDefColor;
-			int[] workWork = new int[2 + count * 18];
-			workWork[0] = count;
-			workWork[1] = countDefColor;
+			int[] workPartialData = new int[2 + count * 18];
+			workPartialData[0] = count;
+			workPartialData[1] = countDefColor;
 			if ((colorDataList != null) && (baseColorDataList != null) && (definedColorDataList != null))
 			{
 				
@@ -1695,40 +1695,40 @@ namespace PSE
 
 					if (data.isChecked == true)
 					{
-						workWork[j] = 1;
+						workPartialData[j] = 1;
 					}
 					else
 					{
-						workWork[j] = 0;
+						workPartialData[j] = 0;
 					}
 
-					workWork[j + 1] = 1;
+					workPartialData[j + 1] = 1;
 					// ColorSpace
-					workWork[j + 2] = (int)data.colorSpace;
+					workPartialData[j + 2] = (int)data.colorSpace;
 					// BaseHSL
-					workWork[j + 3] = data.baseHSL.Hue;
-					workWork[j + 4] = data.baseHSL.Saturation;
-					workWork[j + 5] = data.baseHSL.Luminance;
+					workPartialData[j + 3] = data.baseHSL.Hue;
+					workPartialData[j + 4] = data.baseHSL.Saturation;
+					workPartialData[j + 5] = data.baseHSL.Luminance;
 					// LowerHSL
-					workWork[j + 6] = data.lowerHSL.Hue;
-					workWork[j + 7] = data.lowerHSL.Saturation;
-					workWork[j + 8] = data.lowerHSL.Luminance;
+					workPartialData[j + 6] = data.lowerHSL.Hue;
+					workPartialData[j + 7] = data.lowerHSL.Saturation;
+					workPartialData[j + 8] = data.lowerHSL.Luminance;
 					// UpperHSL
-					workWork[j + 9] = data.upperHSL.Hue;
-					workWork[j + 10] = data.upperHSL.Saturation;
-					workWork[j + 11] = data.upperHSL.Luminance;
+					workPartialData[j + 9] = data.upperHSL.Hue;
+					workPartialData[j + 10] = data.upperHSL.Saturation;
+					workPartialData[j + 11] = data.upperHSL.Luminance;
 					// ReviseHSL
-					workWork[j + 12] = data.reviseHSL.Hue;
-					workWork[j + 13] = data.reviseHSL.Saturation;
-					workWork[j + 14] = data.reviseHSL.Luminance;
+					workPartialData[j + 12] = data.reviseHSL.Hue;
+					workPartialData[j + 13] = data.reviseHSL.Saturation;
+					workPartialData[j + 14] = data.reviseHSL.Luminance;
 					// SmoothHSL
-					workWork[j + 15] = data.smoothHSL.Hue;
-					workWork[j + 16] = data.smoothHSL.Saturation;
-					workWork[j + 17] = data.smoothHSL.Luminance;
+					workPartialData[j + 15] = data.smoothHSL.Hue;
+					workPartialData[j + 16] = data.smoothHSL.Saturation;
+					workPartialData[j + 17] = data.smoothHSL.Luminance;
 					j += 18;
 				}
 			}				
-			return workWork;
+			return workPartialData;
 		}
 
 		/// <summary>
@@ -2034,9 +2034,9 @@ namespace PSE
 			if(selectedIndex != -1)
 			{
 				// 最後に選択されていた項目
-				int edtittingIndex = colorDataList.Count - 1;
+				int editingIndex = colorDataList.Count - 1;
 
-				if (selectedIndex == edtittingIndex && colorDataList[edtittingIndex].OnceChange == false)
+				if (selectedIndex == editingIndex && colorDataList[editingIndex].OnceChange == false)
 				{
 					return true;
 				}

@@ -11,7 +11,7 @@ namespace PSE
 	public class Setting : Form
 	{
 		public event EventHandler ChangeWorkColorSpace;
-		public event EventHandler ChangeCoutputProfileName;
+		public event EventHandler ChangeOutputProfileName;
 		public event EventHandler SelectedOutputProfileSRGB;
 
 		private RadioButton sRGBButton = new RadioButton();
@@ -24,7 +24,7 @@ namespace PSE
 		private BitmapButton cancelButton = BitmapButton.Create("Cancel", new Rectangle(290, 200, 80, 28));
 
 		public bool FColorSpace_SRGB { get; set; }
-		public bool FMonitorProfileisS { get; set; }
+		public bool FMonitorProfileIsSRGB { get; set; }
 		public string MonitorProfileName { get; set; }
 
 		public Setting()
@@ -75,8 +75,8 @@ namespace PSE
 		{
 			sRGBButton.Checked = FColorSpace_SRGB;
 			adobeRGBButton.Checked = !FColorSpace_SRGB;
-			monitorSRGBButton.Checked = FMonitorProfileisS;
-			monitorFileButton.Checked = !FMonitorProfileisS;
+			monitorSRGBButton.Checked = FMonitorProfileIsSRGB;
+			monitorFileButton.Checked = !FMonitorProfileIsSRGB;
 			profileNameBox.Text = MonitorProfileName;
 			base.OnShown(e);
 		}
@@ -98,10 +98,10 @@ namespace PSE
 		private void ClickOK(object sender, EventArgs e)
 		{
 			bool fColorSpaceChanged = FColorSpace_SRGB != sRGBButton.Checked;
-			bool fMonitorChanged = FMonitorProfileisS != monitorSRGBButton.Checked;
+			bool fMonitorChanged = FMonitorProfileIsSRGB != monitorSRGBButton.Checked;
 			bool fNameChanged = MonitorProfileName != profileNameBox.Text;
 			FColorSpace_SRGB = sRGBButton.Checked;
-			FMonitorProfileisS = monitorSRGBButton.Checked;
+			FMonitorProfileIsSRGB = monitorSRGBButton.Checked;
 			MonitorProfileName = profileNameBox.Text;
 			this.DialogResult = DialogResult.OK;
 
@@ -109,9 +109,9 @@ namespace PSE
 			{
 				ChangeWorkColorSpace(this, EventArgs.Empty);
 			}
-			if (fNameChanged && ChangeCoutputProfileName != null)
+			if (fNameChanged && ChangeOutputProfileName != null)
 			{
-				ChangeCoutputProfileName(this, EventArgs.Empty);
+				ChangeOutputProfileName(this, EventArgs.Empty);
 			}
 			if (fMonitorChanged && SelectedOutputProfileSRGB != null)
 			{

@@ -260,7 +260,7 @@ namespace PSE
 				imageDataModel.Threshold = (uint)thresholdUpDown.Value;
 			}
 			imageDataModel.FCheckPSFileSave = true;
-			mainController.GenzoExeCute();
+			mainController.GenzoExecute();
 		}
 
 		private void ClickResetPictureStyle(object sender, EventArgs e)

@@ -220,15 +220,15 @@ namespace PSE {
 
 			settingDlg = new Setting();
 			settingDlg.ChangeWorkColorSpace += new EventHandler(ChangeWorkColorSpace);
-			settingDlg.ChangeCoutputProfileName += new EventHandler(ChangeCoutputProfileName);
+			settingDlg.ChangeOutputProfileName += new EventHandler(ChangeOutputProfileName);
 			settingDlg.SelectedOutputProfileSRGB += new EventHandler(SelectedOutputProfileSRGB);
 			settingDlg.FColorSpace_SRGB = imageDataModel.ColorSpace == 1u;
-			settingDlg.FMonitorProfileisS = imageDataModel.FMonitorProfileIsSRGB;
+			settingDlg.FMonitorProfileIsSRGB = imageDataModel.FMonitorProfileIsSRGB;
 			settingDlg.MonitorProfileName = imageDataModel.MonitorProfileName;
 
 			// A custom monitor profile whose file is missing falls back to sRGB.
-			if (!settingDlg.FMonitorProfileisS && !File.Exists(settingDlg.MonitorProfileName)) {
-				settingDlg.FMonitorProfileisS = true;
+			if (!settingDlg.FMonitorProfileIsSRGB && !File.Exists(settingDlg.MonitorProfileName)) {
+				settingDlg.FMonitorProfileIsSRGB = true;
 				imageDataModel.FMonitorProfileIsSRGB = true;
 			}
 
@@ -832,18 +832,18 @@ namespace PSE {
 			}
 		} // EndOfChangeWorkColorSpace
 
-		private void ChangeCoutputProfileName(object sender, EventArgs e) {
-			if (!settingDlg.FMonitorProfileisS && !File.Exists(settingDlg.MonitorProfileName)) {
-				settingDlg.FMonitorProfileisS = true;
+		private void ChangeOutputProfileName(object sender, EventArgs e) {
+			if (!settingDlg.FMonitorProfileIsSRGB && !File.Exists(settingDlg.MonitorProfileName)) {
+				settingDlg.FMonitorProfileIsSRGB = true;
 			}
 
 			imageDataModel.MonitorProfileName = settingDlg.MonitorProfileName;
-			imageDataModel.FMonitorProfileIsSRGB = settingDlg.FMonitorProfileisS;
+			imageDataModel.FMonitorProfileIsSRGB = settingDlg.FMonitorProfileIsSRGB;
 			ChangeMonitorFile();
 		}
 
 		private void SelectedOutputProfileSRGB(object sender, EventArgs e) {
-			imageDataModel.FMonitorProfileIsSRGB = settingDlg.FMonitorProfileisS;
+			imageDataModel.FMonitorProfileIsSRGB = settingDlg.FMonitorProfileIsSRGB;
 		
 			ChangeMonitorFile();
 		}
@@ -1894,20 +1894,20 @@ namespace PSE {
 		/// </summary>
 		private bool FImageBiggarThanView() {
 			double totalWidth, totalHeight;
-			double ImagicWidth, ImagicHegight;
+			double winWidth, winHeight;
 
             Size totalSize = mainController.ImageDocument.ImageSize;
 			totalWidth = totalSize.Width;
 			totalHeight = mainController.ImageDocument.ImageSize.Height;
 
-			ImagicWidth = windowSize.Width;
-			ImagicHegight = windowSize.Height;
+			winWidth = windowSize.Width;
+			winHeight = windowSize.Height;
 
 			bool result;
 			// Math.Min caps the scaled size at the window size, so the comparison is true exactly
 			// when the scaled width or height reaches the window.
-			result = ((int)Math.Min(ImagicWidth, totalWidth * magnification) >= ImagicWidth)|| 
-				!((int)Math.Min(ImagicHegight, totalHeight * magnification) < ImagicHegight);
+			result = ((int)Math.Min(winWidth, totalWidth * magnification) >= winWidth)|| 
+				!((int)Math.Min(winHeight, totalHeight * magnification) < winHeight);
 
 			return result;
 		} // EndOfFImageBiggarThanView

@@ -76,7 +76,7 @@ namespace PSE.Tests
 				EventHandler count = (s, e) => raised++;
 				Setting setting = Dialog(form);
 				setting.ChangeWorkColorSpace += count;
-				setting.ChangeCoutputProfileName += count;
+				setting.ChangeOutputProfileName += count;
 				setting.SelectedOutputProfileSRGB += count;
 				Bitmap shown = TestApp.Field<Bitmap>(form, "imagePanel2");
 
@@ -114,7 +114,7 @@ namespace PSE.Tests
 					All(d).OfType<TextBox>().Single().Text = missing;
 					Find<Button>(d, "OK").PerformClick();
 				});
-				Assert.True(Dialog(form).FMonitorProfileisS);
+				Assert.True(Dialog(form).FMonitorProfileIsSRGB);
 				Assert.True(ImageDataModel.Instanse.FMonitorProfileIsSRGB);
 				Assert.Equal(missing, ImageDataModel.Instanse.MonitorProfileName);
 			}
@@ -128,7 +128,7 @@ namespace PSE.Tests
 			form = TestApp.Start();
 			try
 			{
-				Assert.True(Dialog(form).FMonitorProfileisS, "the dialog");
+				Assert.True(Dialog(form).FMonitorProfileIsSRGB, "the dialog");
 				Assert.True(ImageDataModel.Instanse.FMonitorProfileIsSRGB, "the display (MakeDisplayManageObject)");
 			}
 			finally
