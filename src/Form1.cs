@@ -109,7 +109,7 @@ namespace PSE
 			ToolStripMenuItem file = new ToolStripMenuItem("&File");
 			AddItem(file, "&Open image...", (s, e) => OpenImage(), false);
 			AddItem(file, "Open style file...", (s, e) => viewController.InputPF2FileMenu(), true);
-			AddItem(file, "&Save style file...", (s, e) => viewController.ReadPF2FileMenu(), true);
+			AddItem(file, "&Save style file...", (s, e) => viewController.SavePF2FileMenu(), true);
 			AddItem(file, "Restore last session", (s, e) => WithHalfImage(() => viewController.RoleBackApplicationSetting()), false);
 			file.DropDownItems.Add(new ToolStripSeparator());
 			AddItem(file, "Settings...", (s, e) => viewController.ChangeColorSpaceFromView(), false);

@@ -11,7 +11,7 @@ namespace PSE
     /// </summary>
     public class OpenFileDialog : FileDialog
     {
-        private bool extensionDifferent;
+        private bool addExtension;
         private bool checkFileExists;
         private bool checkPathExists;
         private bool readOnlyChecked;
@@ -28,10 +28,10 @@ namespace PSE
         public bool AddExtension
         {
             get {
-                return this.extensionDifferent;
+                return this.addExtension;
             }
             set {
-                this.extensionDifferent = value;
+                this.addExtension = value;
             }
         }
 

@@ -10,7 +10,7 @@ namespace PSE
     /// </summary>
     public class SaveFileDialog : FileDialog
     {
-        private bool extensionDifferent;
+        private bool addExtension;
         private bool checkFileExists;
         private bool checkPathExists;
         private bool createPrompt;
@@ -26,10 +26,10 @@ namespace PSE
         public bool AddExtension
         {
             get {
-                return this.extensionDifferent;
+                return this.addExtension;
             }
             set {
-                this.extensionDifferent = value;
+                this.addExtension = value;
             }
         }
 

@@ -1263,41 +1263,41 @@ namespace PSE {
 						System.Drawing.Point clickPoint = CaluculateClickPosition(point);
 						point100Percent = clickPoint;
 
-						Color workSpaceColor = mainController.RGBValFromPoint(clickPoint);
-                        Color fmMonitorColor = mainController.RGBValFromPointWithPartialInfo(clickPoint);
+						Color beforeColor = mainController.RGBValFromPoint(clickPoint);
+                        Color afterColor = mainController.RGBValFromPointWithPartialInfo(clickPoint);
 						
 						// Fills the before and after readouts in HSL, RGB or Lab according to
 						// ColorSpaceIndex.
 						switch (imageDataModel.ColorSpaceIndex) {
 							case 0: {
-								    HSL fmMonitorHSL = partialDataModel.RGBToHSL(workSpaceColor);
-                                    HSL workSpaceHSL = partialDataModel.RGBToHSL(fmMonitorColor);
-									valB1 = fmMonitorHSL.Hue;
-									valB2 = fmMonitorHSL.Saturation;
-									valB3 = fmMonitorHSL.Luminance;
-									valA1 = workSpaceHSL.Hue;
-									valA2 = workSpaceHSL.Saturation;
-									valA3 = workSpaceHSL.Luminance;
+								    HSL beforeHSL = partialDataModel.RGBToHSL(beforeColor);
+                                    HSL afterHSL = partialDataModel.RGBToHSL(afterColor);
+									valB1 = beforeHSL.Hue;
+									valB2 = beforeHSL.Saturation;
+									valB3 = beforeHSL.Luminance;
+									valA1 = afterHSL.Hue;
+									valA2 = afterHSL.Saturation;
+									valA3 = afterHSL.Luminance;
 								}
 								break;
 							case 1: {
-                                    valB1 = workSpaceColor.R;
-                                    valB2 = workSpaceColor.G;
-                                    valB3 = workSpaceColor.B;
-								    valA1 = fmMonitorColor.R;
-								    valA2 = fmMonitorColor.G;
-								    valA3 = fmMonitorColor.B;
+                                    valB1 = beforeColor.R;
+                                    valB2 = beforeColor.G;
+                                    valB3 = beforeColor.B;
+								    valA1 = afterColor.R;
+								    valA2 = afterColor.G;
+								    valA3 = afterColor.B;
 								}
 								break;
 							case 2: {
-                                    PartialDataModel.PSE_LAB_POINT fmMonitorLab = partialDataModel.RGBToLab(workSpaceColor);
-                                    PartialDataModel.PSE_LAB_POINT workSpaceLab = partialDataModel.RGBToLab(fmMonitorColor);
-									valB1 = fmMonitorLab.L;
-									valB2 = fmMonitorLab.a;
-									valB3 = fmMonitorLab.b;
-									valA1 = workSpaceLab.L;
-									valA2 = workSpaceLab.a;
-									valA3 = workSpaceLab.b;
+                                    PartialDataModel.PSE_LAB_POINT beforeLab = partialDataModel.RGBToLab(beforeColor);
+                                    PartialDataModel.PSE_LAB_POINT afterLab = partialDataModel.RGBToLab(afterColor);
+									valB1 = beforeLab.L;
+									valB2 = beforeLab.a;
+									valB3 = beforeLab.b;
+									valA1 = afterLab.L;
+									valA2 = afterLab.a;
+									valA3 = afterLab.b;
 								}
 								break;
 						}
@@ -1513,7 +1513,7 @@ namespace PSE {
 			mainController.OpenPSFile();
 		}
 
-		public void ReadPF2FileMenu(){
+		public void SavePF2FileMenu(){
 			mainController.SavePSFile();
 		}
 
