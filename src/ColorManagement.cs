@@ -142,7 +142,7 @@ namespace PSE
 				Marshal.FreeHGlobal (pDst);
 
 				// The engine writes B, G, R, so index 2 is red and index 0 is blue.
-				return Color.FromArgb ((int) modifybuffer[2] ,(int)modifybuffer[1] ,(int)modifybuffer[0]);
+				return Color.FromArgb (modifybuffer[2] ,modifybuffer[1] ,modifybuffer[0]);
 			}
 			else
 			{

@@ -249,11 +249,11 @@ namespace PSE
                         for (int b = 0; b < data.point_num; b++)
                         {
                             // > 横軸 B,N 
-                            int lp = (int)data.point[(r * data.point_num + g) * data.point_num + b];
+                            int lp = data.point[(r * data.point_num + g) * data.point_num + b];
                             bw.Write(lp);
 
                             // > 横軸 F P
-                            lp = (int)data.point[
+                            lp = data.point[
                                data.point_num
                              * data.point_num
                              * data.point_num +
@@ -265,7 +265,7 @@ namespace PSE
                             bw.Write(lp);
 
                             // > 横軸 W A
-                            lp = (int)data.point[
+                            lp = data.point[
                                2
                              * data.point_num
                              * data.point_num

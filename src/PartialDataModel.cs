@@ -1167,7 +1167,7 @@ namespace PSE
 
 				for (int i = 0; i < colorDataList.Count; i++)
 				{
-					ColorData data = (ColorData)colorDataList[i];
+					ColorData data = colorDataList[i];
 					if(data.isChecked == true)
 					{
 						count++;
@@ -1192,11 +1192,11 @@ namespace PSE
 					ColorData data;
 					if(i < baseCount)
 					{
-						data = (ColorData)baseColorDataList[i];
+						data = baseColorDataList[i];
 					}
 					else
 					{
-						data = (ColorData)colorDataList[i - baseCount];
+						data = colorDataList[i - baseCount];
 					}
 
 
@@ -1263,7 +1263,7 @@ namespace PSE
 				int count = 0;
 				for (int i = 0; i < definedColorDataList.Count; i++)
 				{
-					ColorData data = (ColorData)definedColorDataList[i];
+					ColorData data = definedColorDataList[i];
 					if(data.isChecked == true)
 					{
 						count++;
@@ -1277,7 +1277,7 @@ namespace PSE
 				int j = 2;
 				for (int i = 0; i < definedColorDataList.Count; i++)
 				{
-					ColorData data = (ColorData)definedColorDataList[i];
+					ColorData data = definedColorDataList[i];
 					if(data.isChecked == true)
 					{
 						// 部分調整データは、定義済み色相部分調整モードにPF3が対応したのでPF3の設定をそのまま使用する.
@@ -1342,7 +1342,7 @@ namespace PSE
 			}
 			for (int i = 0; i < colorDataList.Count; i++)
 			{
-				ColorData data = (ColorData)colorDataList[i];
+				ColorData data = colorDataList[i];
 				if(data.isChecked == true)
 				{
 					count++;
@@ -1361,11 +1361,11 @@ namespace PSE
 				ColorData data;
 				if(i < basePartialDataNum)
 				{
-					data = (ColorData)baseColorDataList[i];
+					data = baseColorDataList[i];
 				}
 				else
 				{
-					data = (ColorData)colorDataList[i - basePartialDataNum];
+					data = colorDataList[i - basePartialDataNum];
 				}
 
 				if(data.isChecked)
@@ -1434,7 +1434,7 @@ namespace PSE
 				int j = 2;
 				for (int i = 0; i < colorDataList.Count; i++)
 				{
-					ColorData data = (ColorData)colorDataList[i];
+					ColorData data = colorDataList[i];
 
 					if(colorSpace != data.colorSpace)
 					{
@@ -1503,11 +1503,11 @@ namespace PSE
 					ColorData data;
 					if(i < baseCount)
 					{
-						data = (ColorData)baseColorDataList[i];
+						data = baseColorDataList[i];
 					}
 					else
 					{
-						data = (ColorData)colorDataList[i - baseCount];
+						data = colorDataList[i - baseCount];
 						// Serialized entries count as edited, so the next add appends instead of
 						// replacing.
 						data.OnceChange = true;	// 特に必要はないかも
@@ -1680,15 +1680,15 @@ namespace PSE
 					ColorData data;
 					if(i < countDefColor)
 					{
-						data = (ColorData)definedColorDataList[i];
+						data = definedColorDataList[i];
 					}
 					else if(i < countDefColor + baseCount)
 					{
-						data = (ColorData)baseColorDataList[i - countDefColor];
+						data = baseColorDataList[i - countDefColor];
 					}
 					else
 					{
-						data = (ColorData)colorDataList[i - baseCount - countDefColor];
+						data = colorDataList[i - baseCount - countDefColor];
 						data.OnceChange = true;	// 特に必要はないかも
 						colorDataList[i - baseCount - countDefColor] = data;
 					}

@@ -643,10 +643,10 @@ namespace PSE {
 			// The enlargement source is a half-size image, so image-space offsets and sizes are
 			// scaled by 0.5/magnification. Example: at magnification 2.0, imageXY.X 800 becomes
 			// source offset 200, and a 1000-pixel-wide view needs a 250-pixel source strip.
-			uint offsetX = (uint)(imageXY.X * (0.5 / (double)Magnification));
-			uint offsetY = (uint)(imageXY.Y * (0.5 / (double)Magnification));
-			uint partialWidth = (uint)(destSize.Width * (0.5 / (double)Magnification));
-			uint partialHeight = (uint)(destSize.Height * (0.5 / (double)Magnification));
+			uint offsetX = (uint)(imageXY.X * (0.5 / Magnification));
+			uint offsetY = (uint)(imageXY.Y * (0.5 / Magnification));
+			uint partialWidth = (uint)(destSize.Width * (0.5 / Magnification));
+			uint partialHeight = (uint)(destSize.Height * (0.5 / Magnification));
 			Bitmap bmp = null;
 			Bitmap partialbmp = null;
 			Bitmap dispPartialBmp = null;
@@ -1427,7 +1427,7 @@ namespace PSE {
 					case 6:
 						// For orientations 6 and 8 the displayed width is the stored height, so
 						// the axes swap and one of them is mirrored against the stored size.
-						return new System.Drawing.Point(p.Y, (int)size.Width - p.X);
+						return new System.Drawing.Point(p.Y, size.Width - p.X);
 					default:
 						return p;
 			}
@@ -1615,7 +1615,7 @@ namespace PSE {
 			// Half-size images are stored only when the result belongs to the current image and
 			// orientation; the event is raised either way so the form side still hears about it.
 			if (param as EnlargementGenzoParam != null &&
-			mainController.ImageDocument.EdsImage == ((EnlargementGenzoParam)param).edsImage &&
+			mainController.ImageDocument.EdsImage == param.edsImage &&
 			mainController.ImageDocument.Orientation == param.Orientation) {
 				if (param.Genzo_parameter_b != null) {
 					mainController.ImageDocument.BeforeProfileHalfImage.Bmp = param.Bmp;
@@ -1643,7 +1643,7 @@ namespace PSE {
 						if (imageXY.X == ((ImageGenzoParam)param).Point.X) {
 							if (imageXY.Y == ((ImageGenzoParam)param).Point.Y) {
 								if (mainController.ImageDocument.Orientation == param.Orientation) {
-									if (mainController.ImageDocument.EdsImage == ((ImageGenzoParam)param).edsImage) {
+									if (mainController.ImageDocument.EdsImage == param.edsImage) {
 										// New after-image pixels make any cached warning overlay
 										// out of date, so the overlays are cleared and the
 										// flashing timer restarted to rebuild them from the new
@@ -1831,11 +1831,11 @@ namespace PSE {
 				double mag = magnification;
 				// The source width is capped at the image width, and the start is pulled back so
 				// the rectangle never runs past the right or bottom edge.
-				int srcW = (int)Math.Min(imageX, (double)(winWidth / mag));
-                int srcH = (int)Math.Min(imageY, (double)(winHeight / mag));
+				int srcW = (int)Math.Min(imageX, winWidth / mag);
+                int srcH = (int)Math.Min(imageY, winHeight / mag);
 				
-				int srcX = (int)((double)imageXY.X / mag);
-				int srcY = (int)((double)imageXY.Y / mag);
+				int srcX = (int)(imageXY.X / mag);
+				int srcY = (int)(imageXY.Y / mag);
 
 				int srcRectX = srcX;
 				int srcRectY = srcY;
@@ -1862,8 +1862,8 @@ namespace PSE {
 			double winWidth = windowSize.Width;
 			double winHeight = windowSize.Height;
 			if (fFit) {
-				double iRatio = (double)imageX / (double)imageY;
-				double iPanelRatio = (double)winWidth / (double)winHeight;
+				double iRatio = imageX / imageY;
+				double iPanelRatio = winWidth / winHeight;
 
 				// When the image is relatively wider than the panel, width is the limit. Example:
 				// a 6000x4000 image in a 1200x1000 panel gives magnification 0.2 and a 1200x800
@@ -1926,8 +1926,8 @@ namespace PSE {
 			double winWidth = windowSize.Width;
 			double winHeight = windowSize.Height;
 			if (fFit) {
-				double iRatio = (double)dispWidth / (double)dispHeight;
-				double iPanelRatio = (double)winWidth / (double)winHeight;
+				double iRatio = dispWidth / dispHeight;
+				double iPanelRatio = winWidth / winHeight;
 
 				if (iRatio >= iPanelRatio) {
 					return new Size((int)winWidth, (int)(winWidth / dispWidth * dispHeight));
@@ -2057,8 +2057,8 @@ namespace PSE {
 			wWid = windowSize.Width;
 			wHit = windowSize.Height;
 			if (fFit) {
-				double iRatio = (double)iWid / (double)iHit;
-				double iPanelRatio = (double)wWid / (double)wHit;
+				double iRatio = iWid / iHit;
+				double iPanelRatio = wWid / wHit;
 				if (iRatio >= iPanelRatio) {
 					drawXY = new System.Drawing.Point(0, (int)(wHit - (int)(wWid / iWid * iHit)) / 2);
 				} else {
@@ -2067,7 +2067,7 @@ namespace PSE {
 
 			} else {
 
-				drawXY = new System.Drawing.Point((int)Math.Max(0, (wWid - (double)iWid * magnification) / 2), (int)Math.Max(0, ((double)wHit - (double)iHit * magnification) / 2));
+				drawXY = new System.Drawing.Point((int)Math.Max(0, (wWid - iWid * magnification) / 2), (int)Math.Max(0, (wHit - iHit * magnification) / 2));
 			}
 
 		} // EndOfCalculateDispPosition
@@ -2086,8 +2086,8 @@ namespace PSE {
 			double wHit = windowSize.Height;
 
 			if (fFit) {
-				double iRatio = (double)iWid / (double)iHit;
-				double iPanelRatio = (double)wWid / (double)wHit;
+				double iRatio = iWid / iHit;
+				double iPanelRatio = wWid / wHit;
 				if (iRatio >= iPanelRatio) {
 					magnification = wWid / iWid;
 				} else {
@@ -2105,11 +2105,11 @@ namespace PSE {
 			Size destSize = CalculateDestSize();
 			System.Drawing.Point p = new System.Drawing.Point(imageXY.X + destSize.Width / 2 , ImageXY.Y + destSize.Height / 2);
 			if (fLeftRotate) {
-				p = new System.Drawing.Point((int)p.Y,(int)(dispViewSize.Width - p.X));
+				p = new System.Drawing.Point(p.Y, dispViewSize.Width - p.X);
 			} else {
-				p = new System.Drawing.Point((int)(dispViewSize.Height - p.Y),(int)p.X);
+				p = new System.Drawing.Point(dispViewSize.Height - p.Y, p.X);
 			}
-			imageXY = new System.Drawing.Point((int)(p.X - destSize.Width / 2), (int)(p.Y - destSize.Height / 2));
+			imageXY = new System.Drawing.Point(p.X - destSize.Width / 2, p.Y - destSize.Height / 2);
 		} // EndOfCaluculateAfterRotatePosition
 
 		/// <summary>
