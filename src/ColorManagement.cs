@@ -92,11 +92,9 @@ namespace PSE
 				// keeps the same order.
 				UCS.UCSInitialize(ref initInfo);
 
-				IntPtr pXformPtr = Marshal.AllocHGlobal(4);
 				// The return codes are not checked here; on failure hXform stays 0 and later calls
 				// to Apply pass that handle on.
 				UCS.UCSCreateColorMatchingXform(ref srcProfileDes, ref destProfileDes, IntPtr.Zero, ref this.hXform, 0, 0, 50, 2);
-				Marshal.FreeHGlobal(pXformPtr);
 				UCS.UCSEnableCache(this.hXform, UCS.UCS_DEFAULT_CACHE);
 			}
 			catch
@@ -121,13 +119,11 @@ namespace PSE
 			buffer[1] = inColor.G;
 			buffer[2] = inColor.R;
 			
-			IntPtr pSrc = default(IntPtr);
-			pSrc = Marshal.AllocHGlobal (3);
+			IntPtr pSrc = Marshal.AllocHGlobal (3);
 			Marshal.Copy(buffer, 0, pSrc, 3);
 
 
-			IntPtr pDst = default(IntPtr);
-			pDst = Marshal.AllocHGlobal (3);
+			IntPtr pDst = Marshal.AllocHGlobal (3);
 			
 			// Width and height are 1 with bBmp true, so the row stride is (24 + 31) / 32 * 4 = 4
 			// bytes; only 3 are read or written from the buffers.
@@ -307,12 +303,9 @@ namespace PSE
 					fError = UCS.UCSInitialize(ref initInfo);
 					if (fError == UCS.UCS_OK)
 					{
-						IntPtr pXformPtr = Marshal.AllocHGlobal(4);
-
 						// The trailing 50 and 2 are passed as they stand; ICCProfileOpen uses the
 						// same values.
 						fError = UCS.UCSCreateColorMatchingXform(ref srcProfileMEM, ref destProfileDes, IntPtr.Zero, ref uUCSHandle, 0,0, 50, 2);
-						Marshal.FreeHGlobal(pXformPtr);
 						if (fError == UCS.UCS_OK)
 						{
 							fError = UCS.UCSEnableCache(uUCSHandle,UCS.UCS_DEFAULT_CACHE);

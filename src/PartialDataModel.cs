@@ -298,15 +298,10 @@ namespace PSE
 		/// <returns></returns>
 		public int GetHSLData(ColorMode_HSL mode)
 		{
-			HSL tmpBaseHSL = new HSL();
-			HSL tmpUpperHSL = new HSL();
-			HSL tmpLowerHSL = new HSL();
-			HSL tmpReviseHSL = new HSL();
-
-			tmpBaseHSL = colorDataList[selectedIndex].baseHSL;
-			tmpUpperHSL = colorDataList[selectedIndex].upperHSL;
-			tmpLowerHSL = colorDataList[selectedIndex].lowerHSL;
-			tmpReviseHSL = colorDataList[selectedIndex].reviseHSL;
+			HSL tmpBaseHSL = colorDataList[selectedIndex].baseHSL;
+			HSL tmpUpperHSL = colorDataList[selectedIndex].upperHSL;
+			HSL tmpLowerHSL = colorDataList[selectedIndex].lowerHSL;
+			HSL tmpReviseHSL = colorDataList[selectedIndex].reviseHSL;
 
 			if(colorDataList[selectedIndex].colorSpace != imageDataModel.ColorSpace)
 			{
@@ -1256,7 +1251,6 @@ namespace PSE
 		public int[] MakeDefinedColorPartialInfoForPF3(uint colorSpace)
 		{
 			int[] workPartialInfo = null;
-			List<ColorData> definedColorDataList = this.definedColorDataList;
 
 			if (definedColorDataList != null)
 			{

@@ -187,9 +187,7 @@ namespace PSE
             else
                 ofn.Flags &= ~16;
 
-            bool result = NativeMethods.GetSaveFileName(ofn);
-
-            return result;
+            return NativeMethods.GetSaveFileName(ofn);
         }
     }
 }

@@ -1165,7 +1165,7 @@ namespace PSE {
 		/// </summary>
 		public void SpaceKeyDown() {
 			if (!fFirstGenzo) {
-				if ((!fTempPickerFlag)) {
+				if (!fTempPickerFlag) {
 					if (imageDataModel.FColorPick) {
 						fTempPickerFlag = imageDataModel.FColorPick;
 						imageDataModel.FColorPick = false;
@@ -1376,7 +1376,7 @@ namespace PSE {
 		/// </summary>
 		public void MouseClick(System.Drawing.Point point, bool fnoEditPanel, MouseButtons button) {
 			if (!fFirstGenzo) {
-				if ((IsPointOnThePicture(point) && !fFirstGenzo)) {
+				if (IsPointOnThePicture(point) && !fFirstGenzo) {
 					System.Drawing.Point clickPoint = CaluculateClickPosition(point);
 					if (button == MouseButtons.Left) {
 						if (imageDataModel.FColorPick) {
@@ -1903,13 +1903,10 @@ namespace PSE {
 			winWidth = windowSize.Width;
 			winHeight = windowSize.Height;
 
-			bool result;
 			// Math.Min caps the scaled size at the window size, so the comparison is true exactly
 			// when the scaled width or height reaches the window.
-			result = ((int)Math.Min(winWidth, totalWidth * magnification) >= winWidth)|| 
+			return ((int)Math.Min(winWidth, totalWidth * magnification) >= winWidth)|| 
 				!((int)Math.Min(winHeight, totalHeight * magnification) < winHeight);
-
-			return result;
 		} // EndOfFImageBiggarThanView
 
 		/// <summary>
