@@ -82,10 +82,10 @@ namespace PSE
 				destProfileDes.openMode = UCS.UCS_READ;
 
 				// OpenProfile 
-				UCS.UCSOpenProfile (ref srcProfileDes, ref this.profSrcHdl, 1);
+				UCS.UCSOpenProfile (ref srcProfileDes, ref this.profSrcHdl, UCS.UCS_READ);
 
 				// OpenProfile 
-				UCS.UCSOpenProfile (ref destProfileDes, ref this.profDestHdl, 1);
+				UCS.UCSOpenProfile (ref destProfileDes, ref this.profDestHdl, UCS.UCS_READ);
 
 				initInfo.reqVersion = UCS.UCCMS_ENGINE_VERSION;
 				// The engine is started only after both profiles are opened; ApplyWithProfile

@@ -48,7 +48,7 @@ namespace PSE
 			public ushort dim;
 			public ushort generation_id;
 			public ushort point_num;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 3 * 10 * 10 * 10)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 3 * kLuckyPointNum * kLuckyPointNum * kLuckyPointNum)]
 			public ushort[] point;
 		}
 

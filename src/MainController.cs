@@ -131,7 +131,7 @@ namespace PSE
 				// A multiple-exposure file is refused: the new document is released, the old
 				// document and flag are restored, and uint.MaxValue is returned instead of a library
 				// code. A failed query other than 10 is refused the same way with its own code.
-				dpp_err = imageDocument.EdsImage.GetProperty(16777763u, 0, ref multipleExposureInfo);
+				dpp_err = imageDocument.EdsImage.GetProperty(0x01000223u, 0, ref multipleExposureInfo);
 				if(dpp_err != 10u && (dpp_err != DPPGENZO.S_OK || multipleExposureInfo.MultipleExposure != 0u))
 				{
 					imageDocument.EdsImage.Dispose();

@@ -520,22 +520,21 @@ namespace PSE
 						break;
 					case ColorMode.kColorMode_ReviseHSL:	// リバイズHSL
 					{
-						// 9, 10 and 11 are the values of ColorMode_HSL Revise Hue, Sat and
-						// Luminance. The native limiter is told which component the user changed,
-						// and hue is the default when nothing differs.
-						int inputType = 9;
+						// The native limiter is told which component the user changed, and hue
+						// is the default when nothing differs.
+						int inputType = (int)ColorMode_HSL.kColorMode_ReviseHSL_Hue;
 						boolInit = 0;
 
 						// 色相の入力ならば色相を優先して補正
 						if (data.reviseHSL.Hue != changedHSL.Hue)
 						{
-							inputType = 9;
+							inputType = (int)ColorMode_HSL.kColorMode_ReviseHSL_Hue;
 							boolInit = 0;
 						}
 						// 彩度が入力された場合は輝度を優先する.
 						else if( data.reviseHSL.Saturation != changedHSL.Saturation )
 						{
-							inputType = 10;
+							inputType = (int)ColorMode_HSL.kColorMode_ReviseHSL_Sat;
 
 							// With Shift held, or FReviseMoveL set, a saturation edit lets
 							// luminance take priority. A luminance edit takes priority by default,
@@ -553,7 +552,7 @@ namespace PSE
 						// 輝度が入力された場合は初期化.
 						else if( data.reviseHSL.Luminance != changedHSL.Luminance )
 						{
-							inputType = 11;
+							inputType = (int)ColorMode_HSL.kColorMode_ReviseHSL_Luminance;
 
 							if(imageDataModel.FPushShiftButton)
 							{

@@ -278,7 +278,7 @@ namespace PSE {
             if (fExistImage) {
 				if (MessageBox.Show(PSE.STR_MESSAGE_11, "Picture Style Editor", MessageBoxButtons.YesNo) == DialogResult.Yes) {
 					uint result = mainController.CreateNewImage(filename);
-					if (result == 0) {
+					if (result == DPPGENZO.S_OK) {
 						fFit = true;
 						wb_DigitalExposuerDlg.SetWB();
 						UpdateMagMenuChecked(this, System.EventArgs.Empty);
@@ -286,7 +286,7 @@ namespace PSE {
 						CheckScrollBar(this, EventArgs.Empty);
 						CalculateImageXY();
 						InitiateApplication();
-					} else if (result == 34u) {
+					} else if (result == DPPGENZO.E_FILE_FORMAT) {
 						MessageBox.Show(PSE.STR_ERR_MESSAGE2, "Picture Style Editor", MessageBoxButtons.OK);
 						returnBool = false;
 					} else if (result == uint.MaxValue) {
@@ -305,7 +305,7 @@ namespace PSE {
 				fExistImage = true;
 
                 uint result = mainController.CreateNewImage(filename);
-				if (result == 0) {
+				if (result == DPPGENZO.S_OK) {
 					InitiateApplication();
 					
 					if (Settings.Default.ShowExplain) {
@@ -315,7 +315,7 @@ namespace PSE {
 							}
 						}
 					}
-				} else if (result == 34u) {
+				} else if (result == DPPGENZO.E_FILE_FORMAT) {
 					fExistImage = false;
 					MessageBox.Show(PSE.STR_ERR_MESSAGE2, "Picture Style Editor", MessageBoxButtons.OK);
 					returnBool = false;
